@@ -602,7 +602,7 @@ namespace Telerik.Cms.Data
         /// <summary>
         /// Verifies the object.
         /// </summary>
-        public void VerifyObject()
+        public override void VerifyObject()
         {
             IOdbClass self = this;
 

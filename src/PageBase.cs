@@ -326,12 +326,11 @@ namespace Telerik.Cms.Data
         /// </summary>
 		public virtual void VerifyObject()
 		{
-			bool isNew = (this as IOdbClass).CurrentState == OdbObjectStates.Created;
-			if (!isNew) 
+			bool isDeleted = (this as IOdbClass).CurrentState == OdbObjectStates.Deleted;
+			if (!isDeleted) 
 			{
-				// LoweredName is mandatory and is checked in nn_verifyData, but it is refreshed
-				// here only for objects that already exist; for a new page, the caller must set
-				// it.
+				// LoweredName is mandatory and is checked in nn_verifyData, so it is refreshed
+				// here for new and existing pages alike.
 				this.LoweredName = this.Name.ToLower();
 			}
 		}
@@ -702,6 +701,8 @@ namespace Telerik.Cms.Data
 				return this.nn_transaction;
 			}
 		}
+		protected Transaction CurrentTransaction { get { return nn_transaction; } }
+		protected OdbDataProvider Provider { get { return nn_provider; } }
 		[NControlProperty(NControlPropertyTypes.Label), StringValue(Length=50, Mandatory=false, DefaultValue=null)]
 		public virtual string Application
 		{
