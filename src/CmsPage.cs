@@ -606,8 +606,6 @@ namespace Telerik.Cms.Data
         {
             IOdbClass self = this;
 
-            base.VerifyObject();
-
             if (self.CurrentState != OdbObjectStates.Deleted)
             {
                 string pageExt = UrlHelper.PageExtension;
@@ -625,6 +623,9 @@ namespace Telerik.Cms.Data
                 {
                     this.MenuName = this.Name;
                 }
+
+                // The base sets LoweredName from Name, so it runs after the extension is stripped.
+                base.VerifyObject();
 
                 // Permissions are reset only for new pages that inherit, so they take on the
                 // parent's permissions before their first save.

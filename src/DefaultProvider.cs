@@ -627,8 +627,11 @@ namespace Telerik.Cms.Data
                 lock (this)
                 {
 					// This comparison uses the ordinal as loaded. The range check below can clamp
-					// the requested value, so it is compared again after clamping.
-					if (page.Ordinal != ordinal)
+					// the requested value, so it is compared again after clamping. A page just
+					// moved by SetParent (check is false) still carries its old parent's number,
+					// so it always goes on, past both comparisons, to be placed among its new
+					// siblings; otherwise it could keep a number a new sibling already has.
+					if (page.Ordinal != ordinal || !check)
 					{
 						// the sibling pages of the parent
 						QueryProcedure<CmsPage> query = (QueryProcedure<CmsPage>)GetPages(page.ParentID);
@@ -651,7 +654,7 @@ namespace Telerik.Cms.Data
 							ordinal = contains ? query.Count - 1 : query.Count;
 						}
 
-						if (page.Ordinal != ordinal)
+						if (page.Ordinal != ordinal || !check)
 						{
 							IOdbClass odb = page;
 							if (odb.Provider != odbProvider)
@@ -790,8 +793,8 @@ namespace Telerik.Cms.Data
 					// The ordinal check is off here because the new sibling list may not yet
 					// contain the moved page.
 					SetPageOrdinal((CmsPage)child, ordinal, false);
-					// SetPageOrdinal commits only when the ordinal actually changes, so the
-					// transaction may still be open and has to be committed here.
+					// SetPageOrdinal commits the page's current transaction, which need not be this
+					// one, so this transaction may still be open and has to be committed here.
 					if (tran.IsActive)
 					{
 						tran.Commit();
