@@ -1115,8 +1115,8 @@ namespace Telerik.Cms.Data
 			StagedControlLink link = GetLinkForControl(id);
 
 			// If the control is used in multiple staged pages
-			// and/or is also used in the staged page only remove the link
-			if (((Collection<CmsWebControlLink>)link.Control.PageLinks).Count > 1)
+			// and/or is also used in a published page only remove the link
+			if (link.Control.PageLinks.Count > 0 || link.Control.StagedLinks.Count > 1)
 			{
 				tran.Join(link);
 				link.Delete();
