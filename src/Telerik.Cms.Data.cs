@@ -358,6 +358,9 @@ namespace Telerik.Cms.Data {
         
         public override void VerifyObject() {
             base.VerifyObject();
+            if ((((Nolics.ORMapper.Base.IOdbClass)(this)).CurrentState != Nolics.ORMapper.Base.OdbObjectStates.Deleted)) {
+                this.CheckNames();
+            }
         }
         
         public IList Pages {
