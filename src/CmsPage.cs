@@ -717,6 +717,7 @@ namespace Telerik.Cms.Data
                     if (trans == null)
                     {
                         trans = new Transaction();
+                        trans.Join(this);
                         newTransaction = true;
                     }
 

@@ -59,19 +59,21 @@ namespace Telerik.Cms.Data.Tests
             foreach (CmsPage page in provider.GetPages(parentId))
             {
                 sb.Append(page.Name).Append('|').Append(page.Title).Append('|').Append(page.Template == null ? null : page.Template.Name);
-                Controls(sb, page.CurrentLanguageVersion);
+                sb.Append(ControlsOf(page.CurrentLanguageVersion));
                 sb.Append('{').Append(Tree(provider, page.ID)).Append("};");
             }
             return sb.ToString();
         }
 
-        static void Controls(StringBuilder sb, PageContentBase content)
+        static string ControlsOf(PageContentBase content)
         {
+            StringBuilder sb = new StringBuilder();
             foreach (CmsWebControlLink link in content.CmsControls)
             {
                 sb.Append(' ').Append(link.ContainerID).Append(':').Append(link.Control.TypeName.Split(',')[0]);
                 Properties(sb, link.Control.Properties);
             }
+            return sb.ToString();
         }
 
         static void Properties(StringBuilder sb, IList<CmsControlProperty> properties)
@@ -84,14 +86,6 @@ namespace Telerik.Cms.Data.Tests
             }
         }
 
-        static List<string> ControlTypes(IPage page)
-        {
-            List<string> result = new List<string>();
-            foreach (ICmsWebControl control in ((StagedPage)page.Staged).Controls)
-                result.Add(((CmsWebControl)control).ContainerID + ":" + ((CmsWebControl)control).TypeName);
-            return result;
-        }
-
         [Fact]
         public void TemplateJob()
         {
@@ -101,9 +95,7 @@ namespace Telerik.Cms.Data.Tests
             AddLabel(provider, x.ID, null);
 
             Host.NewRequest();
-            IList all = provider.GetTemplates();
-            Assert.Equal(1, all.Count);
-            Assert.Equal(127, ((CmsTemplateContent)all[0]).LangID);
+            Assert.Equal(127, ((CmsTemplateContent)Assert.Single(provider.GetTemplates())).LangID);
             IPageTemplate found = provider.GetTemplate("X");
             Assert.Equal(x.ID, found.ID);
 
@@ -112,12 +104,10 @@ namespace Telerik.Cms.Data.Tests
             Host.NewRequest();
             IPageTemplate copyRead = provider.GetTemplate("copy of x");
             Assert.Equal("Copy of x", copyRead.Name);
-            Assert.Equal(ControlTypes(provider.GetPage(x.ID, false)), ControlTypes(provider.GetPage(copy.ID, false)));
-            Assert.Single(ControlTypes(copyRead));
+            Assert.Equal(" main:System.Web.UI.WebControls.Label [ID=lbl]", ControlsOf((PageContentBase)copyRead));
+            Assert.Equal(ControlsOf((PageContentBase)provider.GetTemplate("x")), ControlsOf((PageContentBase)copyRead));
 
-            CmsPage page = (CmsPage)provider.CreatePage("p", Guid.Empty);
-            page.Template = (IPageTemplate)provider.GetPage(x.ID, false);
-            provider.SavePage(page);
+            CmsPage page = NewPage(provider, "p", Guid.Empty, 0, x);
             Host.NewRequest();
             Assert.Equal(x.ID, ((CmsPage)provider.GetPage(page.ID, false)).Template.ID);
             PageTemplate template = (PageTemplate)provider.GetPage(x.ID, false);
@@ -132,7 +122,7 @@ namespace Telerik.Cms.Data.Tests
             Assert.Equal(new[] { "ing DeleteTemplate", "ed DeleteTemplate" }, events);
             Host.NewRequest();
             Assert.Null(provider.GetTemplate("copy of x"));
-            Assert.Equal(1, provider.GetTemplates().Count);
+            Assert.Single(provider.GetTemplates());
         }
 
         [Fact]
@@ -160,9 +150,8 @@ namespace Telerik.Cms.Data.Tests
                 + "{one-a|ONE-A|t{};one-b|ONE-B|{};};two|TWO|{};", tree);
             Assert.Equal(tree, Tree(b, Guid.Empty));
             Assert.Equal(two.ID.ToString(), b.GetVariable("HomePageID"));
-            StringBuilder templateControls = new StringBuilder();
-            Controls(templateControls, (PageContentBase)b.GetTemplate("t"));
-            Assert.Equal(" main:System.Web.UI.WebControls.Label [ID=lbl] [Text=on template] [Font= [Bold=True]]", templateControls.ToString());
+            Assert.Equal(" main:System.Web.UI.WebControls.Label [ID=lbl] [Text=on template] [Font= [Bold=True]]",
+                ControlsOf((PageContentBase)b.GetTemplate("t")));
 
             b.Import(a.Export());
             Host.NewRequest();
@@ -174,6 +163,21 @@ namespace Telerik.Cms.Data.Tests
             c.Import(a.Export(one.ID), target.ID);
             Host.NewRequest();
             Assert.Equal("target|TARGET|{one-a|ONE-A|t{};one-b|ONE-B|{};};", Tree(c, Guid.Empty));
+        }
+
+        [Fact]
+        public void ImportSkipsKnownPagesWithTheirSubtreeAndAppendsNewOnes()
+        {
+            DefaultProvider a = Host.Start();
+            CmsPage one = NewPage(a, "one", Guid.Empty, 0, null);
+            DefaultProvider b = Host.Start();
+            NewPage(b, "first", Guid.Empty, 0, null);
+            b.Import(a.Export());
+            NewPage(a, "one-a", one.ID, 0, null);
+            NewPage(a, "two", Guid.Empty, 1, null);
+            b.Import(a.Export());
+            Host.NewRequest();
+            Assert.Equal("first|FIRST|{};one|ONE|{};two|TWO|{};", Tree(b, Guid.Empty));
         }
 
         static List<string> TableNames(DataSet ds)
