@@ -12,12 +12,13 @@ namespace Telerik.Cms.Data.Tests
 {
     static class Host
     {
-        /// <summary>Settings as name, value pairs; a new connection string name gives a fresh store.</summary>
-        public static DefaultProvider Start(params string[] settings)
+        /// <summary>Starts on a fresh store: a new connection string name.</summary>
+        public static DefaultProvider Start()
         {
-            return Start("store-" + Guid.NewGuid(), settings);
+            return Start("store-" + Guid.NewGuid());
         }
 
+        /// <summary>Starts on the named store, with settings as name, value pairs.</summary>
         public static DefaultProvider Start(string connectionStringName, params string[] settings)
         {
             NameValueCollection config = new NameValueCollection();
