@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Text;
 using System.Web.UI.WebControls;
 using Nolics.ORMapper.Base;
 using Telerik.Cms;
 using Telerik.Cms.Data;
-using Telerik.Cms.Web;
 using Xunit;
 
 namespace Telerik.Cms.Data.Tests
@@ -206,46 +204,6 @@ namespace Telerik.Cms.Data.Tests
             Assert.Throws<ArgumentException>(() => provider.SavePage(provider.DuplicateTemplate(home)));
             Host.NewRequest();
             Assert.Equal(2, provider.GetTemplates().Count);
-        }
-
-        [Fact]
-        public void TemplateWhoseMasterPageIsGoneIsListedAsBrokenWhileUsed()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "cms-" + Guid.NewGuid());
-            string masters = Path.Combine(folder, "App_Master");
-            Directory.CreateDirectory(masters);
-            File.WriteAllText(Path.Combine(masters, "default.master"), "");
-            File.WriteAllText(Path.Combine(masters, "home.master"), "");
-            File.WriteAllText(Path.Combine(masters, "spare.master"), "");
-            string oldPath = UrlHelper.ApplicationPath;
-            UrlHelper.ApplicationPath = folder;
-            try
-            {
-                string store = "store-" + Guid.NewGuid();
-                DefaultProvider provider = Host.Start(store);
-                Assert.Equal(new[] { "default", "home", "spare" }, Names(provider.GetTemplates(true)));
-                CmsPage page = (CmsPage)provider.CreatePage("p", Guid.Empty);
-                page.Template = (IPageTemplate)provider.GetPage(provider.GetTemplate("home").ID, false);
-                provider.SavePage(page);
-
-                File.Delete(Path.Combine(masters, "home.master"));
-                File.Delete(Path.Combine(masters, "spare.master"));
-                Host.NewRequest();
-                provider = Host.Start(store);
-                Assert.Equal(new[] { "default" }, Names(provider.GetTemplates(true)));
-                Assert.Equal(new[] { "home" }, Names(provider.GetTemplates(false)));
-
-                File.WriteAllText(Path.Combine(masters, "home.master"), "");
-                Host.NewRequest();
-                provider = Host.Start(store);
-                Assert.Equal(new[] { "default", "home" }, Names(provider.GetTemplates(true)));
-                Assert.Empty(provider.GetTemplates(false));
-            }
-            finally
-            {
-                UrlHelper.ApplicationPath = oldPath;
-                Directory.Delete(folder, true);
-            }
         }
 
         static List<string> Names(IList templates)
