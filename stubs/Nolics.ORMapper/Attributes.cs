@@ -204,10 +204,8 @@ namespace Nolics.ORMapper.Base
 
         public NControlPropertyAttribute(NControlPropertyTypes types)
         {
-            this.Types = types;
         }
 
-        public NControlPropertyTypes Types { get; private set; }
         public int Ordinal { get; set; }
     }
 
@@ -216,10 +214,8 @@ namespace Nolics.ORMapper.Base
     {
         public IndexAttribute(string name)
         {
-            this.Name = name;
         }
 
-        public string Name { get; private set; }
         public bool Unique { get; set; }
         public int Order { get; set; }
     }
@@ -273,10 +269,8 @@ namespace Nolics.ORMapper.Base
     {
         public QueryProcedureAttribute(string name)
         {
-            this.Name = name;
         }
 
-        public string Name { get; private set; }
         public string ProcedureName { get; set; }
         public string OrderBy { get; set; }
         public int MaxRows { get; set; }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 
 namespace Nolics.ORMapper.Base
 {
@@ -33,11 +32,6 @@ namespace Nolics.ORMapper.Base
         public MemoryDataProvider()
         {
             lastCreated = this;
-        }
-
-        /// <summary>No schema to create: tables come into being with their first row.</summary>
-        public override void Upgrade()
-        {
         }
 
         /// <summary>The most recently created store; used by queries whose Provider was never set.</summary>

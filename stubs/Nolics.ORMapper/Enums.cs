@@ -17,7 +17,6 @@ namespace Nolics.ORMapper.Base
     [Flags]
     public enum NControlPropertyTypes
     {
-        None = 0,
         Identity = 1,
         Label = 2,
         PageType = 4,

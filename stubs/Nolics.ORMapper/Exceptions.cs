@@ -9,12 +9,7 @@ namespace Nolics.ORMapper.Base
         public LengthException(string column, int maxLength)
             : base(string.Format("The value of '{0}' is longer than {1} characters.", column, maxLength))
         {
-            this.Column = column;
-            this.MaxLength = maxLength;
         }
-
-        public string Column { get; private set; }
-        public int MaxLength { get; private set; }
     }
 
     /// <summary>A mandatory value is missing.</summary>
@@ -23,9 +18,6 @@ namespace Nolics.ORMapper.Base
         public MandatoryException(string column)
             : base(string.Format("The value of '{0}' is mandatory.", column))
         {
-            this.Column = column;
         }
-
-        public string Column { get; private set; }
     }
 }

@@ -40,7 +40,6 @@ namespace Nolics.ORMapper.Base
 
     public interface IOdbEventEdit
     {
-        void EditObject();
         void EditingObject(Transaction transaction);
     }
 

@@ -1,5 +1,4 @@
 // In-memory replacement of the Nolics ORM (the real one can't be had): the value behind a link property.
-using System;
 
 namespace Nolics.ORMapper.Base
 {

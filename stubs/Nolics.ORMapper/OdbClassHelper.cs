@@ -1,7 +1,6 @@
 // In-memory replacement of the Nolics ORM (the real one can't be had): the helpers the generated entity classes call
 // for their life cycle (create, load, save, join, leave, delete) and the load by primary key.
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace Nolics.ORMapper.Base
@@ -78,10 +77,9 @@ namespace Nolics.ORMapper.Base
             return obj;
         }
 
-        /// <summary>Records the class of the object being saved.</summary>
+        /// <summary>Nothing to record: the store takes the class of a row from the object that writes it.</summary>
         public static void SaveClass(IOdbView obj, OdbSerializationSave serInfo)
         {
-            serInfo.ClassType = obj.GetType();
         }
 
         /// <summary>Creates the object in the transaction: Created, attached to the provider and the identity map, enlisted, then CreateObject.</summary>

@@ -40,12 +40,6 @@ namespace Nolics.ORMapper.Base
         }
 
         /// <summary>Loads every matching row.</summary>
-        public void Load()
-        {
-            this.LoadAll();
-        }
-
-        /// <summary>Loads every matching row.</summary>
         public void LoadAll()
         {
             int total;
@@ -63,17 +57,6 @@ namespace Nolics.ORMapper.Base
         public void Load(int maxRow, int fromRow, out int totalRows)
         {
             this.Fill(fromRow, maxRow, out totalRows);
-        }
-
-        /// <summary>Sorts the loaded items in place by a property value (stable).</summary>
-        public void Sort(string property, ListSortDirection direction)
-        {
-            List<T> sorted = ValueOrder.SortByProperty(this.ToList(), property, direction);
-            this.Clear();
-            foreach (T item in sorted)
-            {
-                this.Add(item);
-            }
         }
 
         private void Fill(int from, int to, out int total)

@@ -15,7 +15,6 @@ namespace Nolics.ORMapper.Base
     public class Relation<T> : Collection<T> where T : class, IOdbClass
     {
         private readonly IOdbClass parent;
-        private readonly string linkProperty;
         private bool loaded;
         private long loadedVersion;
         private ObKey loadedFk;
@@ -24,7 +23,6 @@ namespace Nolics.ORMapper.Base
         public Relation(IOdbClass parent, string linkProperty, bool fLoaded)
         {
             this.parent = parent;
-            this.linkProperty = linkProperty;
             this.loaded = fLoaded;
         }
 

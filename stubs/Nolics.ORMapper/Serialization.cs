@@ -35,28 +35,19 @@ namespace Nolics.ORMapper.Base
     public class OdbSerializationSave
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, object> originals = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         internal OdbSerializationSave()
         {
         }
-
-        internal Type ClassType { get; set; }
 
         internal Dictionary<string, object> Values
         {
             get { return this.values; }
         }
 
-        internal Dictionary<string, object> Originals
-        {
-            get { return this.originals; }
-        }
-
         public void SetValue(string column, IOdbView owner, object value, object original, Type type)
         {
             this.values[column] = value ?? DBNull.Value;
-            this.originals[column] = original ?? DBNull.Value;
         }
     }
 

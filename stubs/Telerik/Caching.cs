@@ -76,20 +76,6 @@ namespace Telerik.Caching
         public static string DefaultProviderName
         {
             get { lock (sync) { return defaultProviderName; } }
-            set { lock (sync) { defaultProviderName = value; } }
-        }
-
-        /// <summary>Registers a provider under its name, replacing one of the same name.</summary>
-        public static void RegisterProvider(CachingProvider provider)
-        {
-            if (provider == null)
-            {
-                throw new ArgumentNullException("provider");
-            }
-            lock (sync)
-            {
-                providers[provider.Name] = provider;
-            }
         }
 
         private static Dictionary<string, CachingProvider> CreateProviders()

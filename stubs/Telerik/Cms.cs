@@ -127,16 +127,13 @@ namespace Telerik.Cms
     public class ExecutingEventArgs : EventArgs
     {
         private readonly string commandName;
-        private readonly object item;
 
         public ExecutingEventArgs(string commandName, object item)
         {
             this.commandName = commandName;
-            this.item = item;
         }
 
         public string CommandName { get { return commandName; } }
-        public object Item { get { return item; } }
 
         /// <summary>Set by a handler to stop the command.</summary>
         public bool Cancel { get; set; }
@@ -145,8 +142,6 @@ namespace Telerik.Cms
     /// <summary>A provider that raises Executing/Executed events of its own.</summary>
     public interface IEventExecute
     {
-        event EventHandler<ExecutingEventArgs> Executing;
-        event EventHandler<ExecutedEventArgs> Executed;
     }
 
     /// <summary>One filter condition of <see cref="CmsProvider.GetAllPages"/>.</summary>
@@ -215,7 +210,7 @@ namespace Telerik.Cms
     {
         private static readonly CmsSection handler = new CmsSection();
 
-        /// <summary>The CMS configuration; its settings can be changed.</summary>
+        /// <summary>The CMS configuration.</summary>
         public static CmsSection Handler
         {
             get { return handler; }
@@ -308,20 +303,19 @@ namespace Telerik.Cms
 
 namespace Telerik.Cms.Configuration
 {
-    /// <summary>The CMS configuration section, held in memory with settable values.</summary>
+    /// <summary>The CMS configuration section, held in memory.</summary>
     public class CmsSection
     {
         private string pageExtension = ".aspx";
 
-        /// <summary>Suffix of page URLs; ".aspx" by default, never null.</summary>
+        /// <summary>Suffix of page URLs: ".aspx".</summary>
         public string PageExtension
         {
             get { return pageExtension; }
-            set { pageExtension = value ?? string.Empty; }
         }
 
-        /// <summary>Name of a site template; when empty, templates follow the master-page files.</summary>
-        public string SiteTemplate { get; set; }
+        /// <summary>Name of a site template; none is set, so templates follow the master-page files.</summary>
+        public string SiteTemplate { get; }
     }
 }
 
@@ -393,8 +387,8 @@ namespace Telerik.Cms.Web
     /// <summary>Site-map settings of the CMS.</summary>
     public class CmsSiteMap
     {
-        /// <summary>When true, a missing language version is looked up along the parent cultures. Off by default.</summary>
-        public static bool UseCultureFallback { get; set; }
+        /// <summary>When true, a missing language version is looked up along the parent cultures. Always off here.</summary>
+        public static bool UseCultureFallback { get; }
     }
 }
 

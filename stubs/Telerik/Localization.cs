@@ -12,13 +12,12 @@ namespace Telerik.Localization
     /// <summary>
     /// The site's localization settings and the current culture. The persistence mode is the one
     /// of <see cref="Telerik.Localization.Configuration.ConfigHelper.Handler"/>; the default culture
-    /// and the supported cultures are kept here. All can be set.
+    /// is kept here. Both can be set.
     /// </summary>
     public static class LocalizationManager
     {
         private static readonly object sync = new object();
         private static CultureInfo defaultCulture = CultureInfo.GetCultureInfo("en-US");
-        private static readonly List<CultureInfo> cultures = new List<CultureInfo>();
 
         /// <summary>How localized content is stored (Database by default).</summary>
         public static PersistenceMode PersistenceMode
@@ -41,15 +40,6 @@ namespace Telerik.Localization
             }
         }
 
-        /// <summary>
-        /// The cultures the site supports besides the default one. While the list is empty, every
-        /// specific or neutral culture is supported.
-        /// </summary>
-        public static IList<CultureInfo> Cultures
-        {
-            get { return cultures; }
-        }
-
         /// <summary>True when the current thread's UI culture is the default culture (or the invariant culture).</summary>
         public static bool IsDefaultCulture
         {
@@ -60,7 +50,7 @@ namespace Telerik.Localization
             }
         }
 
-        /// <summary>Gives the culture of the LCID when the site supports it.</summary>
+        /// <summary>Gives the culture of the LCID when the site supports it: the site supports every specific or neutral culture.</summary>
         public static bool TryGetCulture(int lcid, out CultureInfo culture)
         {
             culture = null;
@@ -80,27 +70,12 @@ namespace Telerik.Localization
                 return true;
             }
 
-            lock (sync)
+            if (found.Equals(CultureInfo.InvariantCulture))
             {
-                if (cultures.Count == 0)
-                {
-                    if (found.Equals(CultureInfo.InvariantCulture))
-                    {
-                        return false;
-                    }
-                    culture = found;
-                    return true;
-                }
-                foreach (CultureInfo c in cultures)
-                {
-                    if (c != null && c.LCID == found.LCID)
-                    {
-                        culture = found;
-                        return true;
-                    }
-                }
+                return false;
             }
-            return false;
+            culture = found;
+            return true;
         }
     }
 

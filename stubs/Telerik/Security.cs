@@ -142,7 +142,6 @@ namespace Telerik.Security
         public static string DefaultProviderName
         {
             get { lock (registrySync) { return defaultProviderName; } }
-            set { lock (registrySync) { defaultProviderName = value; } }
         }
 
         public SecurityProvider Provider
@@ -352,18 +351,10 @@ namespace Telerik.Security
             roleProvider = new NamedRoleProvider(roleProviderName);
         }
 
-        /// <summary>The default user manager; can be replaced.</summary>
+        /// <summary>The default user manager.</summary>
         public static UserManager Default
         {
             get { return defaultManager; }
-            set
-            {
-                if (value == null)
-                {
-                    throw new ArgumentNullException("value");
-                }
-                defaultManager = value;
-            }
         }
 
         /// <summary>The role provider (only its name is used).</summary>

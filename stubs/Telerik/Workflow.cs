@@ -14,8 +14,6 @@ namespace Telerik.Workflow
         /// <summary>Checked in and waiting for approval (the library writes 1 when it starts a workflow).</summary>
         Pending = 1,
         Approved = 2,
-        Rejected = 3,
-        Cancelled = 4,
         /// <summary>Published (the library writes 5 when it publishes).</summary>
         Published = 5
     }
@@ -30,25 +28,14 @@ namespace Telerik.Workflow
     /// <summary>A workflow created by the <see cref="WorkflowRuntime"/>.</summary>
     public class WorkflowInstance
     {
-        private readonly Guid instanceId;
-        private readonly object workflow;
         private bool started;
         private bool terminated;
 
-        internal WorkflowInstance(Guid instanceId, object workflow)
+        internal WorkflowInstance()
         {
-            this.instanceId = instanceId;
-            this.workflow = workflow;
         }
 
-        public Guid InstanceId { get { return instanceId; } }
-
-        /// <summary>The object of the workflow type the instance runs.</summary>
-        public object Workflow { get { return workflow; } }
-
         public bool IsStarted { get { return started; } }
-
-        public bool IsTerminated { get { return terminated; } }
 
         /// <summary>Starts the workflow.</summary>
         public void Start()
@@ -138,7 +125,7 @@ namespace Telerik.Workflow
                 }
             }
 
-            WorkflowInstance result = new WorkflowInstance(instanceId, workflow);
+            WorkflowInstance result = new WorkflowInstance();
             lock (sync)
             {
                 WorkflowInstance existing;
