@@ -238,16 +238,11 @@ namespace Telerik.Cms.Data
 					}
 					CmsControlProperty complex = parent.CreateNewProperty();
 					complex.Name = descriptor.Name;
-					bool created = false;
 					foreach (PropertyDescriptor child in TypeDescriptor.GetProperties(value))
 					{
 						if (ShouldStore(child, value, defaultValue))
 						{
-							if (!created)
-							{
-								tran.Create(complex, provider);
-								created = true;
-							}
+							tran.Create(complex, provider);
 							SaveProperties(tran, provider, complex, value, defaultValue, depth + 1);
 							break;
 						}

@@ -1034,10 +1034,10 @@ namespace Telerik.Cms.Data
 					CmsWebControl ctrl = link.Control;
 					if (ctrl != null && ctrl.PageLinks.Count < 2 && ctrl.StagedLinks.Count == 0)
 					{
-						Enlist(tran, ctrl);
+						tran.Join(ctrl);
 						ctrl.Delete();
 					}
-					Enlist(tran, link);
+					tran.Join(link);
 					link.Delete();
 				}
 			}
@@ -1049,27 +1049,10 @@ namespace Telerik.Cms.Data
 				{
 					continue;
 				}
-				Enlist(tran, staged);
+				tran.Join(staged);
 				staged.Delete();
 			}
 			createdStaged = null;
-		}
-
-		/// <summary>
-		/// Moves the object into the transaction, out of any other it is in.
-		/// </summary>
-		private static void Enlist(Transaction tran, IOdbClass obj)
-		{
-			Transaction current = obj.CurrentTransaction;
-			if (current == tran)
-			{
-				return;
-			}
-			if (current != null)
-			{
-				current.Leave(obj);
-			}
-			tran.Join(obj);
 		}
 
 		#endregion

@@ -179,7 +179,7 @@ namespace Nolics.ORMapper.Base
             {
                 // Enlisted in another transaction (for example one a load for editing opened and
                 // nobody committed): the object moves, with its pending changes, to this one.
-                transactionField.Release(obj);
+                transactionField.Remove(obj);
             }
             transactionField = transaction;
             transaction.Enlist(obj);

@@ -228,13 +228,8 @@ namespace Nolics.ORMapper.Base
             }
         }
 
-        /// <summary>Drops the object from the members without touching it (it moves to another transaction).</summary>
-        internal void Release(IOdbClass obj)
-        {
-            this.Remove(obj);
-        }
-
-        private void Remove(IOdbClass obj)
+        /// <summary>Drops the object from the members without touching it (for example, when it moves to another transaction).</summary>
+        internal void Remove(IOdbClass obj)
         {
             int index = this.members.FindIndex(m => object.ReferenceEquals(m, obj));
             if (index >= 0)
