@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Security.Principal;
 using System.Threading;
 using Pair = System.Web.UI.Pair;
 using System.Web.UI.WebControls;
@@ -18,25 +17,17 @@ namespace Telerik.Cms.Data.Tests
 {
     public class HistoryLanguageWorkflowTests
     {
-        private static DefaultProvider Start(params string[] settings)
-        {
-            return Host.Start("store-" + Guid.NewGuid(), settings);
-        }
-
         /// <summary>Runs <paramref name="test"/> as "alice" under the UI culture, restoring both.</summary>
         private static void AsAlice(string uiCulture, Action test)
         {
-            IPrincipal user = Thread.CurrentPrincipal;
             CultureInfo ui = Thread.CurrentThread.CurrentUICulture;
             try
             {
-                Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("alice"), new string[0]);
                 Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo(uiCulture);
-                test();
+                Host.As("alice", test);
             }
             finally
             {
-                Thread.CurrentPrincipal = user;
                 Thread.CurrentThread.CurrentUICulture = ui;
                 Host.NewRequest();
             }
@@ -69,7 +60,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start("allowPageHistory", "true");
+                DefaultProvider provider = Host.Start("allowPageHistory", "true");
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Edit(provider, id, typeof(Literal));
                 Edit(provider, id, typeof(Label));
@@ -100,7 +91,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start("allowPageHistory", "true");
+                DefaultProvider provider = Host.Start("allowPageHistory", "true");
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Edit(provider, id, typeof(Literal));
                 Edit(provider, id, typeof(Label));
@@ -137,7 +128,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start();
+                DefaultProvider provider = Host.Start();
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Edit(provider, id, typeof(Literal));
                 Edit(provider, id, typeof(Label));
@@ -166,7 +157,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start();
+                DefaultProvider provider = Host.Start();
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 CmsPage page = (CmsPage)provider.GetPage(id, true);
                 page.Title = "Home";
@@ -193,7 +184,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start();
+                DefaultProvider provider = Host.Start();
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Edit(provider, id, typeof(Literal));
                 Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("de-DE");
@@ -248,7 +239,7 @@ namespace Telerik.Cms.Data.Tests
             {
                 try
                 {
-                    DefaultProvider provider = Start();
+                    DefaultProvider provider = Host.Start();
                     LocalizationManager.PersistenceMode = PersistenceMode.Database;
                     Assert.Equal("de-DE", provider.GetCurrentCulture().Name);
                     LocalizationManager.DefaultCulture = CultureInfo.GetCultureInfo("de-DE");
@@ -271,7 +262,7 @@ namespace Telerik.Cms.Data.Tests
         {
             AsAlice("en-US", () =>
             {
-                DefaultProvider provider = Start("allowPageWorkflow", "true", "pageWorkflowType", "Telerik.Workflow.PageWorkflow, Telerik");
+                DefaultProvider provider = Host.Start("allowPageWorkflow", "true", "pageWorkflowType", "Telerik.Workflow.PageWorkflow, Telerik");
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Edit(provider, id, typeof(Literal));
 

@@ -1,7 +1,11 @@
 // Does the host's part for the tests: starts DefaultProvider as the CMS host would, each time on
 // a fresh in-memory store, and begins a new request (a fresh identity map) when asked.
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Security.Principal;
+using System.Threading;
 using Nolics.ORMapper.Base;
 using Telerik.Cms.Data;
 using Xunit;
@@ -12,14 +16,14 @@ namespace Telerik.Cms.Data.Tests
 {
     static class Host
     {
-        /// <summary>Starts on a fresh store: a new connection string name.</summary>
-        public static DefaultProvider Start()
+        /// <summary>Starts on a fresh store (a new connection string name), with settings as name, value pairs.</summary>
+        public static DefaultProvider Start(params string[] settings)
         {
-            return Start("store-" + Guid.NewGuid());
+            return StartOn("store-" + Guid.NewGuid(), settings);
         }
 
         /// <summary>Starts on the named store, with settings as name, value pairs.</summary>
-        public static DefaultProvider Start(string connectionStringName, params string[] settings)
+        public static DefaultProvider StartOn(string connectionStringName, params string[] settings)
         {
             NameValueCollection config = new NameValueCollection();
             config.Add("connectionStringName", connectionStringName);
@@ -37,6 +41,33 @@ namespace Telerik.Cms.Data.Tests
         public static void NewRequest()
         {
             ObDataCache.Current = null;
+        }
+
+        /// <summary>Runs the action as the given user, restoring the current one.</summary>
+        public static void As(string user, Action action)
+        {
+            IPrincipal old = Thread.CurrentPrincipal;
+            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(user), new string[0]);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Thread.CurrentPrincipal = old;
+            }
+        }
+
+        /// <summary>The names of the templates, sorted.</summary>
+        public static string[] TemplateNames(IList templates)
+        {
+            List<string> names = new List<string>();
+            foreach (CmsTemplateContent template in templates)
+            {
+                names.Add(template.Name);
+            }
+            names.Sort(StringComparer.Ordinal);
+            return names.ToArray();
         }
 
         public static ICmsPage NewPage(DefaultProvider provider, string name, Guid parentId, int ordinal)

@@ -1,6 +1,4 @@
 using System;
-using System.Security.Principal;
-using System.Threading;
 using Telerik.Cms;
 using Telerik.Cms.Data;
 using Telerik.Cms.Security;
@@ -23,9 +21,7 @@ namespace Telerik.Cms.Data.Tests
         [Fact]
         public void PermissionJob()
         {
-            IPrincipal oldPrincipal = Thread.CurrentPrincipal;
-            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity("anna"), new string[0]);
-            try
+            Host.As("anna", () =>
             {
                 DefaultProvider provider = Host.Start();
                 RootPage root = (RootPage)provider.GetRootPage();
@@ -41,11 +37,7 @@ namespace Telerik.Cms.Data.Tests
                 page.BreakInheritance(false);
                 page = Reload(provider, id);
                 Assert.False(page.InheritsPermissions);
-            }
-            finally
-            {
-                Thread.CurrentPrincipal = oldPrincipal;
-            }
+            });
         }
 
         [Fact]

@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Principal;
-using System.Threading;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Nolics.ORMapper.Base;
@@ -21,14 +19,6 @@ namespace Telerik.Cms.Data.Tests
 
         [UrlRewriterService("Telerik.Cms.Data.Tests.StagingTests+Svc")]
         public class RewriterLiteral : Literal { }
-
-        static void As(string user, Action a)
-        {
-            IPrincipal old = Thread.CurrentPrincipal;
-            Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(user), new string[0]);
-            try { a(); }
-            finally { Thread.CurrentPrincipal = old; }
-        }
 
         static CmsPage Edit(DefaultProvider p, Guid id)
         {
@@ -57,7 +47,7 @@ namespace Telerik.Cms.Data.Tests
         static Guid PublishedPage(DefaultProvider p, string name)
         {
             Guid id = Host.NewPage(p, name, Guid.Empty, 0).ID;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 s.AddControl("Content", typeof(Literal), "lit");
@@ -77,7 +67,7 @@ namespace Telerik.Cms.Data.Tests
             CmsManager.Executed += executed;
             try
             {
-                As("alice", () =>
+                Host.As("alice", () =>
                 {
                     StagedPage s = CheckOut(Edit(p, id));
                     s.AddControl("Content", typeof(Literal), "lit1");
@@ -116,26 +106,26 @@ namespace Telerik.Cms.Data.Tests
             DefaultProvider p = Host.Start();
             Guid id = PublishedPage(p, "p");
             StagedPage s = null;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 s = CheckOut(Edit(p, id));
                 s.AddControl("Side", typeof(Label), "extra");
             });
-            As("bob", () => Assert.Equal("alice", Assert.Throws<PageLockedException>(() => CheckOut(Edit(p, id))).LockedByUser));
+            Host.As("bob", () => Assert.Equal("alice", Assert.Throws<PageLockedException>(() => CheckOut(Edit(p, id))).LockedByUser));
             // the lock holder re-enters it, whatever the casing
-            As("ALICE", () => Assert.Same(s, CheckOut(Edit(p, id))));
+            Host.As("ALICE", () => Assert.Same(s, CheckOut(Edit(p, id))));
             s.UndoCheckOut();
             Assert.Equal("Content0:lit", Layout(s.Controls));
-            As("bob", () => Assert.True(CheckOut(Edit(p, id)).IsCheckedOut));
+            Host.As("bob", () => Assert.True(CheckOut(Edit(p, id)).IsCheckedOut));
         }
 
         [Fact]
         public void UndoWithHistoryDropsTheNewVersion()
         {
-            DefaultProvider p = Host.Start("store-" + Guid.NewGuid(), "allowPageHistory", "true");
+            DefaultProvider p = Host.Start("allowPageHistory", "true");
             Guid id = PublishedPage(p, "p");
             int published = Published(p, id).Version;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 Assert.Equal(published + 1, s.Version);
@@ -163,7 +153,7 @@ namespace Telerik.Cms.Data.Tests
             CmsManager.Executed += count;
             try
             {
-                As("alice", () =>
+                Host.As("alice", () =>
                 {
                     StagedPage s = CheckOut(Edit(p, id));
                     s.AddControl("Content", typeof(Literal), "lit");
@@ -190,7 +180,7 @@ namespace Telerik.Cms.Data.Tests
             ((PageTemplate)template).MasterPage = "~/App_Master/t.master";
             p.SavePage(template);
             Guid id = Host.NewPage(p, "p", Guid.Empty, 0).ID;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 s.SetTemplate(Guid.NewGuid(), "ignored");
@@ -222,7 +212,7 @@ namespace Telerik.Cms.Data.Tests
             Guid a = PublishedPage(p, "a");
             Guid b = Host.NewPage(p, "b", Guid.Empty, 1).ID;
             CmsWebControl shared = (CmsWebControl)Published(p, a).Controls[0];
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, b));
                 s.AddControl("Content", typeof(Literal), "first");
@@ -253,7 +243,7 @@ namespace Telerik.Cms.Data.Tests
             Guid b = Host.NewPage(p, "b", Guid.Empty, 1).ID;
             CmsWebControl shared = (CmsWebControl)Published(p, a).Controls[0];
             Guid copy = Guid.Empty;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, b));
                 s.AddControl("Content", (ICmsWebControl)shared);
@@ -301,7 +291,7 @@ namespace Telerik.Cms.Data.Tests
             Label label = new Label { ID = "lab" };
             label.Font.Bold = true;
             label.Font.Size = FontUnit.Point(14);
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 s.AddControl("Content", label);
@@ -322,7 +312,7 @@ namespace Telerik.Cms.Data.Tests
         {
             DefaultProvider p = Host.Start();
             Guid id = Host.NewPage(p, "p", Guid.Empty, 0).ID;
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 // an .ascx can't be compiled here: naming it needs the control built
@@ -337,7 +327,7 @@ namespace Telerik.Cms.Data.Tests
             Assert.Empty(pub.GetRewriterServices());
             Assert.Equal(2, p.GetControls("~/Widgets/Box.ascx", true).Count);
 
-            As("alice", () =>
+            Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, id));
                 s.AddControl("Content", typeof(RewriterLiteral), "rw");

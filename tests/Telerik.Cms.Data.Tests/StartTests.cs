@@ -24,10 +24,10 @@ namespace Telerik.Cms.Data.Tests
         public void FreshStoreStoresSchemaVersion()
         {
             string store = "store-" + Guid.NewGuid();
-            DefaultProvider provider = Host.Start(store, "allowPageHistory", "true");
+            DefaultProvider provider = Host.StartOn(store, "allowPageHistory", "true");
             Assert.True(provider.AllowPageHistory);
             // global variables live in the application "_"
-            DefaultProvider global = Host.Start(store, "applicationName", "_");
+            DefaultProvider global = Host.StartOn(store, "applicationName", "_");
             Assert.Equal(Build(), global.GetVariable("SchemaVersion"));
         }
 
@@ -35,7 +35,7 @@ namespace Telerik.Cms.Data.Tests
         public void SecondStartDoesNotUpgradeAgain()
         {
             string store = "store-" + Guid.NewGuid();
-            Host.Start(store);
+            Host.StartOn(store);
             // an upgrade writes SchemaVersion again, which sets Value on the row in this request
             Variable key = new Variable();
             key.Application = "_";
@@ -44,13 +44,13 @@ namespace Telerik.Cms.Data.Tests
             List<string> writes = new List<string>();
             row.PropertyChanged += delegate(object sender, PropertyChangedEventArgs e) { writes.Add(e.PropertyName); };
 
-            Host.Start(store);
+            Host.StartOn(store);
             Assert.Empty(writes);
 
             // an unreadable version counts as a fresh install: upgraded and written again
-            DefaultProvider global = Host.Start(store, "applicationName", "_");
+            DefaultProvider global = Host.StartOn(store, "applicationName", "_");
             global.SetVariable("SchemaVersion", "");
-            Host.Start(store);
+            Host.StartOn(store);
             Assert.Equal(Build(), global.GetVariable("SchemaVersion"));
             Assert.Contains("Value", writes);
         }
@@ -58,7 +58,7 @@ namespace Telerik.Cms.Data.Tests
         [Fact]
         public void SettingsAreRead()
         {
-            DefaultProvider provider = StartFresh("description", "", "allowPageWorkflow", "true",
+            DefaultProvider provider = Host.Start("description", "", "allowPageWorkflow", "true",
                 "pageWorkflowType", typeof(OwnWorkflow).AssemblyQualifiedName, "securityProviderName", "Other", "defaultLanguageID", "1033");
             // a missing description takes the library's message M0000
             ResourceManager messages = new ResourceManager("Telerik.Cms.Data.Resources.Messages", typeof(DefaultProvider).Assembly);
@@ -71,7 +71,7 @@ namespace Telerik.Cms.Data.Tests
             Assert.Equal(OutputCachingMode.AspNet, provider.CachingMode);
             Assert.IsType<AspNetCachingProvider>(provider.Cache.Provider);
 
-            provider = StartFresh("cachingProviderName", CachingManager.NoCache);
+            provider = Host.Start("cachingProviderName", CachingManager.NoCache);
             Assert.Equal(OutputCachingMode.None, provider.CachingMode);
             Assert.Null(provider.Cache);
             Assert.Equal(typeof(PageWorkflow), provider.PageWorkflowType);
@@ -80,22 +80,22 @@ namespace Telerik.Cms.Data.Tests
         [Fact]
         public void BadSettingsRaiseProviderException()
         {
-            Assert.Contains("boolean", Assert.Throws<ProviderException>(() => StartFresh("allowPageHistory", "yes")).Message);
-            Assert.Throws<ProviderException>(() => StartFresh("allowPageWorkflow", "1"));
-            Assert.Contains("integer", Assert.Throws<ProviderException>(() => StartFresh("defaultLanguageID", "en")).Message);
+            Assert.Contains("boolean", Assert.Throws<ProviderException>(() => Host.Start("allowPageHistory", "yes")).Message);
+            Assert.Throws<ProviderException>(() => Host.Start("allowPageWorkflow", "1"));
+            Assert.Contains("integer", Assert.Throws<ProviderException>(() => Host.Start("defaultLanguageID", "en")).Message);
         }
 
         [Fact]
         public void VariablesAndHomePage()
         {
             string store = "store-" + Guid.NewGuid();
-            DefaultProvider provider = Host.Start(store);
+            DefaultProvider provider = Host.StartOn(store);
             provider.SetVariable("x", "1");
             provider.SetVariable("x", "2");
             Host.NewRequest();
             Assert.Equal("2", provider.GetVariable("x"));
             Assert.Equal("", provider.GetVariable("none"));
-            Assert.Equal("", Host.Start(store, "applicationName", "other").GetVariable("x"));
+            Assert.Equal("", Host.StartOn(store, "applicationName", "other").GetVariable("x"));
 
             ICmsPage page = Host.NewPage(provider, "home", Guid.Empty, 0);
             List<string> executed = new List<string>();
@@ -116,13 +116,13 @@ namespace Telerik.Cms.Data.Tests
                 Directory.CreateDirectory(Path.Combine(folder, "App_Themes", "Basic"));
                 Directory.CreateDirectory(Path.Combine(folder, "App_Themes", "Zen"));
                 string store = "store-" + Guid.NewGuid();
-                DefaultProvider provider = Host.Start(store);
+                DefaultProvider provider = Host.StartOn(store);
                 Host.NewRequest();
                 Assert.Equal(new[] { "default ~/App_Master/default.master Basic 5", "home ~/App_Master/home.master  5" },
                     Describe(provider.GetTemplates()));
 
                 // a second start finds every template and makes none again
-                Host.Start(store);
+                Host.StartOn(store);
                 Host.NewRequest();
                 Assert.Equal(2, provider.GetTemplates().Count);
             }
@@ -142,7 +142,7 @@ namespace Telerik.Cms.Data.Tests
             {
                 Directory.CreateDirectory(Path.Combine(folder, "App_Themes", "Basic"));
                 string store = "store-" + Guid.NewGuid();
-                DefaultProvider provider = Host.Start(store);
+                DefaultProvider provider = Host.StartOn(store);
                 CmsPage page = (CmsPage)provider.CreatePage("products", Guid.Empty);
                 page.Template = (IPageTemplate)provider.GetPage(provider.GetTemplate("HOME").ID, false);
                 provider.SavePage(page);
@@ -151,16 +151,16 @@ namespace Telerik.Cms.Data.Tests
                 File.Delete(Path.Combine(folder, "App_Master", "home.master"));
                 File.Delete(Path.Combine(folder, "App_Master", "default.master"));
                 Host.NewRequest();
-                Host.Start(store);
+                Host.StartOn(store);
                 Host.NewRequest();
-                Assert.Equal(new[] { "home" }, Names(provider.GetTemplates()));
-                Assert.Equal(new[] { "home" }, Names(provider.GetTemplates(false)));
+                Assert.Equal(new[] { "home" }, Host.TemplateNames(provider.GetTemplates()));
+                Assert.Equal(new[] { "home" }, Host.TemplateNames(provider.GetTemplates(false)));
                 Assert.Empty(provider.GetTemplates(true));
 
                 // back again: Broken is cleared; a template made after the first start gets no theme
                 AddMasters(folder, "default", "home");
                 Host.NewRequest();
-                Host.Start(store);
+                Host.StartOn(store);
                 Host.NewRequest();
                 Assert.Equal(new[] { "default ~/App_Master/default.master  5", "home ~/App_Master/home.master  5" },
                     Describe(provider.GetTemplates(true)));
@@ -171,7 +171,7 @@ namespace Telerik.Cms.Data.Tests
                 provider.SavePage(other);
                 AddMasters(folder, "news");
                 Host.NewRequest();
-                Host.Start(store);
+                Host.StartOn(store);
                 Host.NewRequest();
                 Assert.Equal("~/App_Master/news.master", ((CmsTemplateContent)provider.GetTemplate("news1")).MasterPage);
                 Assert.Equal(4, provider.GetTemplates().Count);
@@ -181,12 +181,6 @@ namespace Telerik.Cms.Data.Tests
                 UrlHelper.ApplicationPath = path;
                 Directory.Delete(folder, true);
             }
-        }
-
-        // Host.Start with an odd number of strings takes the first as the store name.
-        private static DefaultProvider StartFresh(params string[] settings)
-        {
-            return Host.Start("store-" + Guid.NewGuid(), settings);
         }
 
         private static string Build()
@@ -204,16 +198,6 @@ namespace Telerik.Cms.Data.Tests
             }
             UrlHelper.ApplicationPath = folder;
             return folder;
-        }
-
-        private static string[] Names(IList templates)
-        {
-            List<string> result = new List<string>();
-            foreach (CmsTemplateContent t in templates)
-            {
-                result.Add(t.Name);
-            }
-            return result.ToArray();
         }
 
         private static string[] Describe(IList templates)

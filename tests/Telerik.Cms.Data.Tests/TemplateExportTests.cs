@@ -206,15 +206,6 @@ namespace Telerik.Cms.Data.Tests
             Assert.Equal(2, provider.GetTemplates().Count);
         }
 
-        static List<string> Names(IList templates)
-        {
-            List<string> names = new List<string>();
-            foreach (CmsTemplateContent template in templates)
-                names.Add(template.Name);
-            names.Sort(StringComparer.Ordinal);
-            return names;
-        }
-
         static List<Guid> ToIds(IList items)
         {
             List<Guid> ids = new List<Guid>();

@@ -32,7 +32,7 @@ namespace Telerik.Cms.Data.Tests
         public void UrlsKeepOrdinalsAndDefaultIndex()
         {
             string store = "store-" + Guid.NewGuid();
-            DefaultProvider provider = Host.Start(store);
+            DefaultProvider provider = Host.StartOn(store);
             Guid id = Host.NewPage(provider, "products", Guid.Empty, 0).ID;
             CmsPage page = Edit(provider, id);
             page.AddUrl("~/promo");
@@ -62,7 +62,7 @@ namespace Telerik.Cms.Data.Tests
             provider.SavePage(page);
             Host.NewRequest();
             Assert.Equal(new[] { "~/promo", "~/offer" }, ToUrls(provider.GetUrls()));
-            Assert.Empty(Host.Start(store, "applicationName", "other").GetUrls());
+            Assert.Empty(Host.StartOn(store, "applicationName", "other").GetUrls());
         }
 
         [Fact]
@@ -106,7 +106,7 @@ namespace Telerik.Cms.Data.Tests
         public void OutputCacheKeepsLastResponse()
         {
             string store = "store-" + Guid.NewGuid();
-            DefaultProvider provider = Host.Start(store);
+            DefaultProvider provider = Host.StartOn(store);
             provider.AddPageToCache("/a", "1");
             provider.AddPageToCache("/a", "2");
             Host.NewRequest();
