@@ -694,6 +694,10 @@ namespace Telerik.Cms.Data
 				// approval instead of publishing it.
 				Guid id = Guid.NewGuid();
 				StartWorkflow(id);
+				if (((IOdbClass)staged).CurrentTransaction == null)
+				{
+					((IOdbClass)this).CurrentTransaction.Join(staged);
+				}
 				((CmsPageContent)staged).WorkflowID = id;
 				((CmsPageContent)staged).WorkflowStatus = 1;
 				((IOdbClass)this).CurrentTransaction.Commit();

@@ -264,8 +264,13 @@ namespace Telerik.Cms.Data.Tests
             {
                 DefaultProvider provider = Host.Start("allowPageWorkflow", "true", "pageWorkflowType", "Telerik.Workflow.PageWorkflow, Telerik");
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
-                Edit(provider, id, typeof(Literal));
+                Host.NewRequest();
+                StagedPage staged = (StagedPage)((StagedPage)((CmsPage)provider.GetPage(id, true)).Staged).CheckOut();
+                staged.AddControl("Content", typeof(Literal), "c");
+                staged.CheckOut();
+                staged.CheckIn();
 
+                Host.NewRequest();
                 CmsPage page = (CmsPage)provider.GetPage(id, false);
                 Guid workflowId = page.WorkflowID;
                 Assert.NotEqual(Guid.Empty, workflowId);
