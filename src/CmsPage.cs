@@ -368,8 +368,9 @@ namespace Telerik.Cms.Data
             if (this.Urls.Count > 0)
             {
                 // Each URL is deleted through DeleteUrl, so every one needs a transaction from
-                // itself or from the page.
-                foreach (CmsUrl u in this.Urls_static)
+                // itself or from the page. The relation is copied first, because deleting changes it.
+                List<CmsUrl> urls = new List<CmsUrl>(this.Urls_static);
+                foreach (CmsUrl u in urls)
                 {
                     DeleteUrl(u);
                 }
@@ -1173,10 +1174,6 @@ namespace Telerik.Cms.Data
             this.SaveBoolean(serInfo, "RequireCaching", this.requireCaching, this.requireCachingOriginal);
             this.SaveBoolean(serInfo, "DenyIndexing", this.denyIndexing, this.denyIndexingOriginal);
             serInfo.SetValue("PageType", this, (int)this.pageType, (int)this.pageTypeOriginal, typeof(int));
-            // PageType is written a second time here with the raw enum values instead of the int
-            // cast, so whatever the serializer does with a repeated field name decides which pair
-            // is stored.
-            serInfo.SetValue("PageType", this, this.pageType, this.pageTypeOriginal, typeof(int));
             serInfo.SetValue("DefaultUrlIndex", this, ShortValueAttribute.ValueToDS(this.defaultUrlIndex), ShortValueAttribute.ValueToDS(this.defaultUrlIndexOriginal), typeof(short));
             serInfo.SetValue("ExternalUrl", this, this.externalUrl, this.externalUrlOriginal, typeof(string));
             this.SaveBoolean(serInfo, "InheritPermissions", this.inheritsPermissionsImpl, this.inheritsPermissionsImplOriginal);

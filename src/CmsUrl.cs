@@ -22,6 +22,7 @@ namespace Telerik.Cms.Data
 		/// foreign key refresh all run.
 		/// </summary>
 		public CmsUrl(string application)
+			: this()
 		{
 		    this.Application = application;
 		}

@@ -2018,6 +2018,11 @@ namespace Telerik.Cms.Data
                 // The application name is set only after the upgrade. GetVariable and SetVariable
                 // with global true do not depend on it, but every page call after this point does.
                 app = ApplicationHelper.GetApplication(config);
+                if (hasToFixDynamicLinks)
+                {
+                    hasToFixDynamicLinks = false;
+                    FixDynamicLinks();
+                }
 
 
                 allowPageHistory = GetBooleanValue(config, "allowPageHistory", false);
@@ -2190,8 +2195,11 @@ namespace Telerik.Cms.Data
             // Some upgrade statements need to be run once for each application.
             // However, they are only run once due to upgrade order and build version checks.
             SQLDataProvider provider = odbProvider as SQLDataProvider;
-            // This step assumes a SQL provider. Any other provider type gives a null provider
-            // here.
+            // Every step below is SQL, so there is nothing to migrate on any other provider.
+            if (provider == null)
+            {
+                return;
+            }
             Connection connection = provider.GetConnection();
             try
             {
@@ -2447,10 +2455,11 @@ namespace Telerik.Cms.Data
                 #endregion
 
                 #region Fix Dynamic Links
-                // The link fix runs only for databases whose previous build was exactly this one.
+                // The link fix runs only for databases whose previous build was exactly this one,
+                // after the upgrade, once the application name is set.
                 if (prevVersion == 1920)
                 {
-                    FixDynamicLinks();
+                    hasToFixDynamicLinks = true;
                 }
                 #endregion
                 
@@ -2740,7 +2749,7 @@ WHERE
                     // This matches a quote, one or more dots or slashes, the URL without "~/", any
                     // characters other than a quote, and a closing quote. Example:
                     // "../about.aspx?x=1" matches for "~/about.aspx".
-                    return @"""[\./]+" + this.Url.Substring(2) + @"[^""]*""";
+                    return @"""[\./]+" + Regex.Escape(this.Url.Substring(2)) + @"[^""]*""";
                 }
             }
         }

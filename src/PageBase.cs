@@ -45,6 +45,7 @@ namespace Telerik.Cms.Data
 		/// </summary>
 		/// <param name="application">The application.</param>
 		public PageBase(string application)
+			: this()
 		{
 			this.Application = application;
 		}
@@ -356,9 +357,8 @@ namespace Telerik.Cms.Data
 
 			if (this.languageVersions.Count > 0)
 			{
-				// Unlike header controls, this loop runs over the live relation and is not copied
-				// first.
-				foreach (PageContentBase item in this.languageVersions_static)
+				List<PageContentBase> items = new List<PageContentBase>(this.languageVersions_static);
+				foreach (PageContentBase item in items)
 				{
 					transaction.Join(item);
 					item.Delete();

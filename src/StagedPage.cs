@@ -1471,7 +1471,7 @@ namespace Telerik.Cms.Data
 					List<StagedControlLink> links = new List<StagedControlLink>(target.CmsControls_static);
 					foreach (StagedControlLink link in links)
 					{
-						if (link.Control.PageLinks.Count < 2 && link.Control.StagedLinks.Count == 0)
+						if (link.Control.PageLinks.Count == 0 && link.Control.StagedLinks.Count < 2)
 						{
 							tran.Join(link.Control);
 							link.Control.Delete();

@@ -53,6 +53,11 @@ namespace Telerik.Cms.Data.Tests
             Host.StartOn(store);
             Assert.Equal(Build(), global.GetVariable("SchemaVersion"));
             Assert.Contains("Value", writes);
+
+            // an older build upgrades this store too: the SQL-only steps have nothing to do here
+            global.SetVariable("SchemaVersion", "1");
+            Host.StartOn(store);
+            Assert.Equal(Build(), global.GetVariable("SchemaVersion"));
         }
 
         [Fact]
