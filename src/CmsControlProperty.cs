@@ -505,12 +505,12 @@ using Telerik.Cms;
 		/// </summary>
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
 		{
-			this._fld__ControlID = (Guid)GuidValueAttribute.ValueFromDS(serInfo.GetValue("ControlID", false));
-			this._org__ControlID = (Guid)GuidValueAttribute.ValueFromDS(serInfo.GetValue("ControlID", true));
+			this._fld__ControlID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ControlID", false));
+			this._org__ControlID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ControlID", true));
 			this._fld__Name = (String)serInfo.GetValue("Name", false);
 			this._org__Name = (String)serInfo.GetValue("Name", true);
-			this._fld__ParentID = (Guid)GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", false));
-			this._org__ParentID = (Guid)GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", true));
+			this._fld__ParentID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", false));
+			this._org__ParentID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", true));
 			this._fld__ParentName = (String)serInfo.GetValue("ParentName", false);
 			this._org__ParentName = (String)serInfo.GetValue("ParentName", true);
 			this._fld__ParentProperty.Unresolve();

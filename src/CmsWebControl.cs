@@ -20,7 +20,7 @@ namespace Telerik.Cms.Data
 
 		public CmsWebControl()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		/// <summary>
@@ -327,7 +327,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Name; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Name", _fld__Name, value);
+				OdbClassHelper.CheckAssign(this, "Name", _fld__Name, value);
 				_fld__Name = value;
 				FirePropertyChanged("Name");
 			}
@@ -342,7 +342,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__IsAscx; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "IsAscx", _fld__IsAscx, value);
+				OdbClassHelper.CheckAssign(this, "IsAscx", _fld__IsAscx, value);
 				_fld__IsAscx = value;
 				FirePropertyChanged("IsAscx");
 			}
@@ -481,15 +481,15 @@ namespace Telerik.Cms.Data
 		protected override void nn_LoadedDSData(GroupLoader loader)
 		{
 			base.nn_LoadedDSData(loader);
-			PageLinks_static.LoadRelation2(loader, new CmsWebControlLink.FK__Control(((IOdbClass)this).GetPrimaryKey()), (string)null);
-			StagedLinks_static.LoadRelation2(loader, new StagedControlLink.FK__Control(((IOdbClass)this).GetPrimaryKey()), (string)null);
+			PageLinks_static.LoadRelation2(loader, new CmsWebControlLink.FK__Control(((IOdbClass)this).GetPrimaryKey()), null);
+			StagedLinks_static.LoadRelation2(loader, new StagedControlLink.FK__Control(((IOdbClass)this).GetPrimaryKey()), null);
 		}
 
 		protected override void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
 			base.nn_SaveDSData(serInfo);
-			serInfo.SetValue("Name", (IOdbView)this, _fld__Name, _org__Name, typeof(string));
-			serInfo.SetValue("IsAscx", (IOdbView)this, BooleanValueAttribute.SaveAsBool(_fld__IsAscx), BooleanValueAttribute.SaveAsBool(_org__IsAscx), typeof(bool));
+			serInfo.SetValue("Name", this, _fld__Name, _org__Name, typeof(string));
+			serInfo.SetValue("IsAscx", this, BooleanValueAttribute.SaveAsBool(_fld__IsAscx), BooleanValueAttribute.SaveAsBool(_org__IsAscx), typeof(bool));
 		}
 
 		protected override void nn_DeleteObject()

@@ -17,7 +17,7 @@ namespace Telerik.Cms.Data {
   public class CmsWebControlLink : IOdbClass, IOdbView, INotifyPropertyChanged {
   #region Constructor
     public CmsWebControlLink() {
-      OdbClassHelper.ContructClass((IOdbView) this);
+      OdbClassHelper.ContructClass(this);
     }
   #endregion
   #region Private Members

@@ -141,7 +141,7 @@ namespace Telerik.Cms.Data
 		/// </summary>
 		public HeaderControl()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		[StringValue(Length = 50)]
@@ -150,13 +150,13 @@ namespace Telerik.Cms.Data
 			get { return _fld__PagApp; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "PagApp", _fld__PagApp, value);
+				OdbClassHelper.CheckAssign(this, "PagApp", _fld__PagApp, value);
 				_fld__PagApp = value;
 				FirePropertyChanged("PagApp");
 				// The cached Page link is dropped so the next read resolves it from the changed
 				// key.
 				_fld__Page.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(HeaderControl.FK__Page));
+				OdbClassHelper.UpdateFK(this, typeof(HeaderControl.FK__Page));
 			}
 		}
 
@@ -166,15 +166,15 @@ namespace Telerik.Cms.Data
 			get { return _fld__PageID; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "PageID", _fld__PageID, value);
+				OdbClassHelper.CheckAssign(this, "PageID", _fld__PageID, value);
 				_fld__PageID = value;
 				FirePropertyChanged("PageID");
 				_fld__Page.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(HeaderControl.FK__Page));
+				OdbClassHelper.UpdateFK(this, typeof(HeaderControl.FK__Page));
 			}
 		}
 
-		[LinkTo(LinkFields = "PagApp,PageID", Indexed = true, Constraint = default(ConstraintModes))]
+		[LinkTo(LinkFields = "PagApp,PageID", Indexed = true, Constraint = ConstraintModes.Default)]
 		public virtual PageBase Page
 		{
 			get
@@ -187,13 +187,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Page.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__PagApp, _fld__PageID), (IOdbView)this);
+					_fld__Page.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__PagApp, _fld__PageID), this);
 				}
 				return _fld__Page.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Page", _fld__Page, value);
+				OdbClassHelper.CheckLinkAssign(this, "Page", _fld__Page, value);
 				if (value == null)
 				{
 					// Both key parts are cleared, and each setter updates the foreign key.
@@ -215,7 +215,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Ordinal; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Ordinal", _fld__Ordinal, value);
+				OdbClassHelper.CheckAssign(this, "Ordinal", _fld__Ordinal, value);
 				_fld__Ordinal = value;
 				FirePropertyChanged("Ordinal");
 			}
@@ -231,7 +231,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__TagName; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "TagName", _fld__TagName, value);
+				OdbClassHelper.CheckAssign(this, "TagName", _fld__TagName, value);
 				_fld__TagName = value;
 				FirePropertyChanged("TagName");
 			}
@@ -257,17 +257,17 @@ namespace Telerik.Cms.Data
 			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
 				// Reading Page here resolves the link so it can be preloaded along with the group.
-				LinkToAttribute.PreloadLink((IOdbView)Page);
+				LinkToAttribute.PreloadLink(Page);
 			}
 		}
 
 		protected override void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
 			base.nn_SaveDSData(serInfo);
-			serInfo.SetValue("PagApp", (IOdbView)this, _fld__PagApp, _org__PagApp, typeof(string));
-			serInfo.SetValue("PageID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__PageID), GuidValueAttribute.ValueToDS(_org__PageID), typeof(Guid));
-			serInfo.SetValue("Ordinal", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__Ordinal), IntegerValueAttribute.ValueToDS(_org__Ordinal), typeof(int));
-			serInfo.SetValue("TagName", (IOdbView)this, _fld__TagName, _org__TagName, typeof(string));
+			serInfo.SetValue("PagApp", this, _fld__PagApp, _org__PagApp, typeof(string));
+			serInfo.SetValue("PageID", this, GuidValueAttribute.ValueToDS(_fld__PageID), GuidValueAttribute.ValueToDS(_org__PageID), typeof(Guid));
+			serInfo.SetValue("Ordinal", this, IntegerValueAttribute.ValueToDS(_fld__Ordinal), IntegerValueAttribute.ValueToDS(_org__Ordinal), typeof(int));
+			serInfo.SetValue("TagName", this, _fld__TagName, _org__TagName, typeof(string));
 		}
 
 		protected override void nn_DeleteObject()

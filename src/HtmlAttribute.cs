@@ -78,7 +78,7 @@ namespace Telerik.Cms.Data
 		/// </summary>
 		public HtmlAttribute()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		OdbDataProvider IOdbView.Provider
@@ -113,12 +113,12 @@ namespace Telerik.Cms.Data
 			set
 			{
 				// Primary-key properties go through CheckCPAssign rather than CheckAssign.
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ControlID", _fld__ControlID, value);
+				OdbClassHelper.CheckCPAssign(this, "ControlID", _fld__ControlID, value);
 				_fld__ControlID = value;
 				FirePropertyChanged("ControlID");
 				// A new id drops the cached Control link and refreshes the foreign key.
 				_fld__Control.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(HtmlAttribute.FK__Control));
+				OdbClassHelper.UpdateFK(this, typeof(HtmlAttribute.FK__Control));
 			}
 		}
 
@@ -129,13 +129,13 @@ namespace Telerik.Cms.Data
 			get { return _fld__Name; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "Name", _fld__Name, value);
+				OdbClassHelper.CheckCPAssign(this, "Name", _fld__Name, value);
 				_fld__Name = value;
 				FirePropertyChanged("Name");
 			}
 		}
 
-		[LinkTo(LinkFields = "ControlID", Indexed = true, Constraint = default(ConstraintModes))]
+		[LinkTo(LinkFields = "ControlID", Indexed = true, Constraint = ConstraintModes.Default)]
 		public virtual WebControlBase Control
 		{
 			get
@@ -147,13 +147,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Control.Resolve(new WebControlBase.PrimaryKey(((IOdbView)this).Provider, _fld__ControlID), (IOdbView)this);
+					_fld__Control.Resolve(new WebControlBase.PrimaryKey(((IOdbView)this).Provider, _fld__ControlID), this);
 				}
 				return _fld__Control.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Control", _fld__Control, value);
+				OdbClassHelper.CheckLinkAssign(this, "Control", _fld__Control, value);
 				if (value == null)
 				{
 					ControlID = Guid.Empty;
@@ -174,7 +174,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Value; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Value", _fld__Value, value);
+				OdbClassHelper.CheckAssign(this, "Value", _fld__Value, value);
 				_fld__Value = value;
 				FirePropertyChanged("Value");
 			}
@@ -186,7 +186,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Ordinal; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Ordinal", _fld__Ordinal, value);
+				OdbClassHelper.CheckAssign(this, "Ordinal", _fld__Ordinal, value);
 				_fld__Ordinal = value;
 				FirePropertyChanged("Ordinal");
 			}
@@ -196,7 +196,7 @@ namespace Telerik.Cms.Data
 
 		public virtual void FirePropertyChanged(string propertyName)
 		{
-			OdbClassHelper.PropertyChanged(PropertyChanged, (IOdbClass)this, propertyName);
+			OdbClassHelper.PropertyChanged(PropertyChanged, this, propertyName);
 		}
 
 		ObKey IOdbClass.GetPrimaryKey()
@@ -214,9 +214,9 @@ namespace Telerik.Cms.Data
 			// Loading is bracketed. The helper begins, this class reads its fields, then
 			// EndLoadClass sets state, transaction, provider and cache and returns the view to
 			// use.
-			OdbClassHelper.BeginLoadClass((IOdbClass)this, serInfo);
+			OdbClassHelper.BeginLoadClass(this, serInfo);
 			nn_LoadDSData(serInfo);
-			return OdbClassHelper.EndLoadClass((IOdbClass)this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
+			return OdbClassHelper.EndLoadClass(this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
 		}
 
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
@@ -241,22 +241,22 @@ namespace Telerik.Cms.Data
 		{
 			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
-				LinkToAttribute.PreloadLink((IOdbView)Control);
+				LinkToAttribute.PreloadLink(Control);
 			}
 		}
 
 		void IOdbView.SaveDSData(OdbSerializationSave serInfo)
 		{
-			OdbClassHelper.SaveClass((IOdbView)this, serInfo);
+			OdbClassHelper.SaveClass(this, serInfo);
 			nn_SaveDSData(serInfo);
 		}
 
 		protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
-			serInfo.SetValue("ControlID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ControlID), GuidValueAttribute.ValueToDS(_org__ControlID), typeof(Guid));
-			serInfo.SetValue("Name", (IOdbView)this, _fld__Name, _org__Name, typeof(string));
-			serInfo.SetValue("Value", (IOdbView)this, _fld__Value, _org__Value, typeof(string));
-			serInfo.SetValue("Ordinal", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__Ordinal), IntegerValueAttribute.ValueToDS(_org__Ordinal), typeof(int));
+			serInfo.SetValue("ControlID", this, GuidValueAttribute.ValueToDS(_fld__ControlID), GuidValueAttribute.ValueToDS(_org__ControlID), typeof(Guid));
+			serInfo.SetValue("Name", this, _fld__Name, _org__Name, typeof(string));
+			serInfo.SetValue("Value", this, _fld__Value, _org__Value, typeof(string));
+			serInfo.SetValue("Ordinal", this, IntegerValueAttribute.ValueToDS(_fld__Ordinal), IntegerValueAttribute.ValueToDS(_org__Ordinal), typeof(int));
 		}
 
 		public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache)
@@ -264,24 +264,24 @@ namespace Telerik.Cms.Data
 			// Current values are snapshotted as originals before registration, so a later undo
 			// returns to the values at creation.
 			nn_committed();
-			OdbClassHelper.CreateClass((IOdbClass)this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.CreateClass(this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		void IOdbClass.Undelete()
 		{
-			OdbClassHelper.UndeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.UndeleteClass(this, ref nn_state);
 		}
 
 		void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache)
 		{
-			OdbClassHelper.AttachProvider((IOdbClass)this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.AttachProvider(this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		public virtual void Delete()
 		{
 			// Subclass cleanup runs before DeleteClass updates the state.
 			nn_DeleteObject();
-			OdbClassHelper.DeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.DeleteClass(this, ref nn_state);
 		}
 
 		protected virtual void nn_DeleteObject()
@@ -291,7 +291,7 @@ namespace Telerik.Cms.Data
 		void IOdbClass.BeginCommit()
 		{
 			// The helper's checks run before the length checks.
-			OdbClassHelper.VerifyClass((IOdbClass)this);
+			OdbClassHelper.VerifyClass(this);
 			nn_verifyData();
 		}
 
@@ -305,12 +305,12 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.Join(Transaction tran)
 		{
-			OdbClassHelper.JoinTransaction((IOdbClass)this, tran, ref nn_transaction, ref nn_state);
+			OdbClassHelper.JoinTransaction(this, tran, ref nn_transaction, ref nn_state);
 		}
 
 		void IOdbClass.Leave(Transaction tran, bool undo)
 		{
-			OdbClassHelper.LeaveTransaction((IOdbClass)this, tran, undo, ref nn_transaction, ref nn_state);
+			OdbClassHelper.LeaveTransaction(this, tran, undo, ref nn_transaction, ref nn_state);
 			// On rollback the fields revert to the last snapshot. Otherwise the current values
 			// become the new snapshot.
 			if (undo)

@@ -953,21 +953,21 @@ namespace Telerik.Cms.Data
 		{
 			this._fld__Application = ((string)(serInfo.GetValue("Application", false)));
 			this._org__Application = ((string)(serInfo.GetValue("Application", true)));
-			this._fld__ID = ((System.Guid)(GuidValueAttribute.ValueFromDS(serInfo.GetValue("ID", false))));
-			this._org__ID = ((System.Guid)(GuidValueAttribute.ValueFromDS(serInfo.GetValue("ID", true))));
+			this._fld__ID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ID", false));
+			this._org__ID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ID", true));
 			this._fld__Name = ((string)(serInfo.GetValue("Name", false)));
 			this._org__Name = ((string)(serInfo.GetValue("Name", true)));
 			this._fld__LoweredName = ((string)(serInfo.GetValue("LoweredName", false)));
 			this._org__LoweredName = ((string)(serInfo.GetValue("LoweredName", true)));
-			this._fld__Ordinal = ((int)(IntegerValueAttribute.ValueFromDS(serInfo.GetValue("Ordinal", false))));
-			this._org__Ordinal = ((int)(IntegerValueAttribute.ValueFromDS(serInfo.GetValue("Ordinal", true))));
+			this._fld__Ordinal = IntegerValueAttribute.ValueFromDS(serInfo.GetValue("Ordinal", false));
+			this._org__Ordinal = IntegerValueAttribute.ValueFromDS(serInfo.GetValue("Ordinal", true));
 			// Relations are recreated with every load, which discards any children cached from an
 			// earlier load.
 			_fld__HeaderControls = new Relation__HeaderControls(this, "Page", false);
 			_fld__ChildPages = new Relation__ChildPages(this, "Parent", false);
 			_fld__languageVersions = new Relation__languageVersions(this, "Page", false);
-			this._fld__ParentID = ((System.Guid)(GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", false))));
-			this._org__ParentID = ((System.Guid)(GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", true))));
+			this._fld__ParentID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", false));
+			this._org__ParentID = GuidValueAttribute.ValueFromDS(serInfo.GetValue("ParentID", true));
 			this._fld__Parent.Unresolve();
 			this._fld__ItemType = ((string)(serInfo.GetValue("ItemType", false)));
 			this._org__ItemType = ((string)(serInfo.GetValue("ItemType", true)));

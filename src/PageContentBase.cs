@@ -70,7 +70,7 @@ namespace Telerik.Cms.Data
 
 		public PageContentBase()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		OdbDataProvider IOdbView.Provider
@@ -108,14 +108,14 @@ namespace Telerik.Cms.Data
 			get { return _fld__Application; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "Application", _fld__Application, value);
+				OdbClassHelper.CheckCPAssign(this, "Application", _fld__Application, value);
 				_fld__Application = value;
 				FirePropertyChanged("Application");
 				// Application is part of both links, so both cached targets are dropped.
 				_fld__Page.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Page));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Page));
 				_fld__Template.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Template));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Template));
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__LangID; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "LangID", _fld__LangID, value);
+				OdbClassHelper.CheckCPAssign(this, "LangID", _fld__LangID, value);
 				_fld__LangID = value;
 				FirePropertyChanged("LangID");
 			}
@@ -142,11 +142,11 @@ namespace Telerik.Cms.Data
 			get { return _fld__ID; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ID", _fld__ID, value);
+				OdbClassHelper.CheckCPAssign(this, "ID", _fld__ID, value);
 				_fld__ID = value;
 				FirePropertyChanged("ID");
 				_fld__Page.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Page));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Page));
 			}
 		}
 
@@ -161,13 +161,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Page.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__ID), (IOdbView)this);
+					_fld__Page.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__ID), this);
 				}
 				return _fld__Page.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Page", _fld__Page, value);
+				OdbClassHelper.CheckLinkAssign(this, "Page", _fld__Page, value);
 				if (value == null)
 				{
 					Application = null;
@@ -189,7 +189,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Version; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Version", _fld__Version, value);
+				OdbClassHelper.CheckAssign(this, "Version", _fld__Version, value);
 				_fld__Version = value;
 				FirePropertyChanged("Version");
 			}
@@ -201,7 +201,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__MasterPage; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "MasterPage", _fld__MasterPage, value);
+				OdbClassHelper.CheckAssign(this, "MasterPage", _fld__MasterPage, value);
 				_fld__MasterPage = value;
 				FirePropertyChanged("MasterPage");
 			}
@@ -213,7 +213,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Theme; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Theme", _fld__Theme, value);
+				OdbClassHelper.CheckAssign(this, "Theme", _fld__Theme, value);
 				_fld__Theme = value;
 				FirePropertyChanged("Theme");
 			}
@@ -225,11 +225,11 @@ namespace Telerik.Cms.Data
 			get { return _fld__TemplateID; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "TemplateID", _fld__TemplateID, value);
+				OdbClassHelper.CheckAssign(this, "TemplateID", _fld__TemplateID, value);
 				_fld__TemplateID = value;
 				FirePropertyChanged("TemplateID");
 				_fld__Template.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Template));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Template));
 			}
 		}
 
@@ -244,13 +244,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Template.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__TemplateID), (IOdbView)this);
+					_fld__Template.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__TemplateID), this);
 				}
 				return _fld__Template.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Template", _fld__Template, value);
+				OdbClassHelper.CheckLinkAssign(this, "Template", _fld__Template, value);
 				// Application is part of this record's primary key, so only TemplateID follows
 				// the template.
 				if (value == null)
@@ -276,7 +276,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__ContainsUrlSrvc; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "ContainsUrlSrvc", _fld__ContainsUrlSrvc, value);
+				OdbClassHelper.CheckAssign(this, "ContainsUrlSrvc", _fld__ContainsUrlSrvc, value);
 				_fld__ContainsUrlSrvc = value;
 				FirePropertyChanged("ContainsUrlSrvc");
 			}
@@ -291,7 +291,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__UrlServicesHash; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "UrlServicesHash", _fld__UrlServicesHash, value);
+				OdbClassHelper.CheckAssign(this, "UrlServicesHash", _fld__UrlServicesHash, value);
 				_fld__UrlServicesHash = value;
 				FirePropertyChanged("UrlServicesHash");
 			}
@@ -306,7 +306,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Status; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Status", _fld__Status, value);
+				OdbClassHelper.CheckAssign(this, "Status", _fld__Status, value);
 				_fld__Status = value;
 				FirePropertyChanged("Status");
 			}
@@ -321,7 +321,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__WorkflowStatus; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "WorkflowStatus", _fld__WorkflowStatus, value);
+				OdbClassHelper.CheckAssign(this, "WorkflowStatus", _fld__WorkflowStatus, value);
 				_fld__WorkflowStatus = value;
 				FirePropertyChanged("WorkflowStatus");
 			}
@@ -335,7 +335,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__DateCreated; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "DateCreated", _fld__DateCreated, value);
+				OdbClassHelper.CheckAssign(this, "DateCreated", _fld__DateCreated, value);
 				_fld__DateCreated = value;
 				FirePropertyChanged("DateCreated");
 			}
@@ -349,7 +349,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__DateModified; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "DateModified", _fld__DateModified, value);
+				OdbClassHelper.CheckAssign(this, "DateModified", _fld__DateModified, value);
 				_fld__DateModified = value;
 				FirePropertyChanged("DateModified");
 			}
@@ -361,7 +361,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__LastModifier; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "LastModifier", _fld__LastModifier, value);
+				OdbClassHelper.CheckAssign(this, "LastModifier", _fld__LastModifier, value);
 				_fld__LastModifier = value;
 				FirePropertyChanged("LastModifier");
 			}
@@ -373,7 +373,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Stamp; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Stamp", _fld__Stamp, value);
+				OdbClassHelper.CheckAssign(this, "Stamp", _fld__Stamp, value);
 				_fld__Stamp = value;
 				FirePropertyChanged("Stamp");
 			}
@@ -385,7 +385,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__ItemType; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ItemType", _fld__ItemType, value);
+				OdbClassHelper.CheckCPAssign(this, "ItemType", _fld__ItemType, value);
 				_fld__ItemType = value;
 				FirePropertyChanged("ItemType");
 			}
@@ -421,7 +421,7 @@ namespace Telerik.Cms.Data
 
 		public virtual void FirePropertyChanged(string propertyName)
 		{
-			OdbClassHelper.PropertyChanged(PropertyChanged, (IOdbClass)this, propertyName);
+			OdbClassHelper.PropertyChanged(PropertyChanged, this, propertyName);
 		}
 
 		ObKey IOdbClass.GetPrimaryKey()
@@ -435,9 +435,9 @@ namespace Telerik.Cms.Data
 
 		IOdbView IOdbView.LoadDSData(OdbSerializationLoad serInfo)
 		{
-			OdbClassHelper.BeginLoadClass((IOdbClass)this, serInfo);
+			OdbClassHelper.BeginLoadClass(this, serInfo);
 			nn_LoadDSData(serInfo);
-			return OdbClassHelper.EndLoadClass((IOdbClass)this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
+			return OdbClassHelper.EndLoadClass(this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
 		}
 
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
@@ -488,41 +488,41 @@ namespace Telerik.Cms.Data
 
 		protected virtual void nn_LoadedDSData(GroupLoader loader)
 		{
-			CmsControls_static.LoadRelation2(loader, new CmsWebControlLink.FK__Page(((IOdbClass)this).GetPrimaryKey()), (string)null);
-			if (LinkToAttribute.LoadedInGroup(loader, (string)null))
+			CmsControls_static.LoadRelation2(loader, new CmsWebControlLink.FK__Page(((IOdbClass)this).GetPrimaryKey()), null);
+			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
-				LinkToAttribute.PreloadLink((IOdbView)Page);
+				LinkToAttribute.PreloadLink(Page);
 			}
-			if (LinkToAttribute.LoadedInGroup(loader, (string)null))
+			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
-				LinkToAttribute.PreloadLink((IOdbView)Template);
+				LinkToAttribute.PreloadLink(Template);
 			}
 		}
 
 		void IOdbView.SaveDSData(OdbSerializationSave serInfo)
 		{
-			OdbClassHelper.SaveClass((IOdbView)this, serInfo);
+			OdbClassHelper.SaveClass(this, serInfo);
 			nn_SaveDSData(serInfo);
 		}
 
 		protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
-			serInfo.SetValue("Application", (IOdbView)this, _fld__Application, _org__Application, typeof(string));
-			serInfo.SetValue("LangID", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__LangID), IntegerValueAttribute.ValueToDS(_org__LangID), typeof(int));
-			serInfo.SetValue("ID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
-			serInfo.SetValue("Version", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__Version), IntegerValueAttribute.ValueToDS(_org__Version), typeof(int));
-			serInfo.SetValue("MasterPage", (IOdbView)this, _fld__MasterPage, _org__MasterPage, typeof(string));
-			serInfo.SetValue("Theme", (IOdbView)this, _fld__Theme, _org__Theme, typeof(string));
-			serInfo.SetValue("TemplateID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__TemplateID), GuidValueAttribute.ValueToDS(_org__TemplateID), typeof(Guid));
-			serInfo.SetValue("ContainsUrlSrvc", (IOdbView)this, BooleanValueAttribute.SaveAsBool(_fld__ContainsUrlSrvc), BooleanValueAttribute.SaveAsBool(_org__ContainsUrlSrvc), typeof(bool));
-			serInfo.SetValue("UrlServicesHash", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__UrlServicesHash), IntegerValueAttribute.ValueToDS(_org__UrlServicesHash), typeof(int));
-			serInfo.SetValue("Status", (IOdbView)this, (int)_fld__Status, (int)_org__Status, typeof(int));
-			serInfo.SetValue("WorkflowStatus", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__WorkflowStatus), IntegerValueAttribute.ValueToDS(_org__WorkflowStatus), typeof(int));
-			serInfo.SetValue("DateCreated", (IOdbView)this, DateTimeToDS(_fld__DateCreated), DateTimeToDS(_org__DateCreated), typeof(DateTime));
-			serInfo.SetValue("DateModified", (IOdbView)this, DateTimeToDS(_fld__DateModified), DateTimeToDS(_org__DateModified), typeof(DateTime));
-			serInfo.SetValue("LastModifier", (IOdbView)this, _fld__LastModifier, _org__LastModifier, typeof(string));
-			serInfo.SetValue("Stamp", (IOdbView)this, UtcModifiedValueAttribute.ValueToDS(_fld__Stamp), UtcModifiedValueAttribute.ValueToDS(_org__Stamp), typeof(DateTime));
-			serInfo.SetValue("ItemType", (IOdbView)this, _fld__ItemType, _org__ItemType, typeof(string));
+			serInfo.SetValue("Application", this, _fld__Application, _org__Application, typeof(string));
+			serInfo.SetValue("LangID", this, IntegerValueAttribute.ValueToDS(_fld__LangID), IntegerValueAttribute.ValueToDS(_org__LangID), typeof(int));
+			serInfo.SetValue("ID", this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
+			serInfo.SetValue("Version", this, IntegerValueAttribute.ValueToDS(_fld__Version), IntegerValueAttribute.ValueToDS(_org__Version), typeof(int));
+			serInfo.SetValue("MasterPage", this, _fld__MasterPage, _org__MasterPage, typeof(string));
+			serInfo.SetValue("Theme", this, _fld__Theme, _org__Theme, typeof(string));
+			serInfo.SetValue("TemplateID", this, GuidValueAttribute.ValueToDS(_fld__TemplateID), GuidValueAttribute.ValueToDS(_org__TemplateID), typeof(Guid));
+			serInfo.SetValue("ContainsUrlSrvc", this, BooleanValueAttribute.SaveAsBool(_fld__ContainsUrlSrvc), BooleanValueAttribute.SaveAsBool(_org__ContainsUrlSrvc), typeof(bool));
+			serInfo.SetValue("UrlServicesHash", this, IntegerValueAttribute.ValueToDS(_fld__UrlServicesHash), IntegerValueAttribute.ValueToDS(_org__UrlServicesHash), typeof(int));
+			serInfo.SetValue("Status", this, (int)_fld__Status, (int)_org__Status, typeof(int));
+			serInfo.SetValue("WorkflowStatus", this, IntegerValueAttribute.ValueToDS(_fld__WorkflowStatus), IntegerValueAttribute.ValueToDS(_org__WorkflowStatus), typeof(int));
+			serInfo.SetValue("DateCreated", this, DateTimeToDS(_fld__DateCreated), DateTimeToDS(_org__DateCreated), typeof(DateTime));
+			serInfo.SetValue("DateModified", this, DateTimeToDS(_fld__DateModified), DateTimeToDS(_org__DateModified), typeof(DateTime));
+			serInfo.SetValue("LastModifier", this, _fld__LastModifier, _org__LastModifier, typeof(string));
+			serInfo.SetValue("Stamp", this, UtcModifiedValueAttribute.ValueToDS(_fld__Stamp), UtcModifiedValueAttribute.ValueToDS(_org__Stamp), typeof(DateTime));
+			serInfo.SetValue("ItemType", this, _fld__ItemType, _org__ItemType, typeof(string));
 		}
 
 		/// <summary>
@@ -562,23 +562,23 @@ namespace Telerik.Cms.Data
 				_fld__ItemType = GetType().Name;
 			}
 			nn_committed();
-			OdbClassHelper.CreateClass((IOdbClass)this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.CreateClass(this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		void IOdbClass.Undelete()
 		{
-			OdbClassHelper.UndeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.UndeleteClass(this, ref nn_state);
 		}
 
 		void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache)
 		{
-			OdbClassHelper.AttachProvider((IOdbClass)this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.AttachProvider(this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		public virtual void Delete()
 		{
 			nn_DeleteObject();
-			OdbClassHelper.DeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.DeleteClass(this, ref nn_state);
 		}
 
 		protected virtual void nn_DeleteObject()
@@ -588,7 +588,7 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.BeginCommit()
 		{
-			OdbClassHelper.VerifyClass((IOdbClass)this);
+			OdbClassHelper.VerifyClass(this);
 			nn_verifyData();
 		}
 
@@ -618,12 +618,12 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.Join(Transaction tran)
 		{
-			OdbClassHelper.JoinTransaction((IOdbClass)this, tran, ref nn_transaction, ref nn_state);
+			OdbClassHelper.JoinTransaction(this, tran, ref nn_transaction, ref nn_state);
 		}
 
 		void IOdbClass.Leave(Transaction tran, bool undo)
 		{
-			OdbClassHelper.LeaveTransaction((IOdbClass)this, tran, undo, ref nn_transaction, ref nn_state);
+			OdbClassHelper.LeaveTransaction(this, tran, undo, ref nn_transaction, ref nn_state);
 			if (undo)
 			{
 				nn_undo();

@@ -18,7 +18,7 @@ namespace Telerik.Cms.Data
 
 		public RootPage()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		protected override void nn_LoadDSData(OdbSerializationLoad serInfo)

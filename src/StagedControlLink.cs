@@ -13,7 +13,7 @@ namespace Telerik.Cms.Data {
   public class StagedControlLink : IOdbClass, IOdbView, INotifyPropertyChanged {
   #region Constructor
     public StagedControlLink() {
-      OdbClassHelper.ContructClass((IOdbView) this);
+      OdbClassHelper.ContructClass(this);
     }
   #endregion
   #region Private Members

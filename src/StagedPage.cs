@@ -62,7 +62,7 @@ namespace Telerik.Cms.Data
 
 		public StagedPage()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		OdbDataProvider IOdbView.Provider
@@ -92,11 +92,11 @@ namespace Telerik.Cms.Data
 			get { return _fld__LangID; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "LangID", _fld__LangID, value);
+				OdbClassHelper.CheckCPAssign(this, "LangID", _fld__LangID, value);
 				_fld__LangID = value;
 				FirePropertyChanged("LangID");
 				_fld__Parent.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Parent));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Parent));
 			}
 		}
 
@@ -107,11 +107,11 @@ namespace Telerik.Cms.Data
 			get { return _fld__ID; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ID", _fld__ID, value);
+				OdbClassHelper.CheckCPAssign(this, "ID", _fld__ID, value);
 				_fld__ID = value;
 				FirePropertyChanged("ID");
 				_fld__Parent.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Parent));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Parent));
 			}
 		}
 
@@ -122,7 +122,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Version; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "Version", _fld__Version, value);
+				OdbClassHelper.CheckCPAssign(this, "Version", _fld__Version, value);
 				_fld__Version = value;
 				FirePropertyChanged("Version");
 			}
@@ -134,7 +134,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__MasterPage; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "MasterPage", _fld__MasterPage, value);
+				OdbClassHelper.CheckAssign(this, "MasterPage", _fld__MasterPage, value);
 				_fld__MasterPage = value;
 				FirePropertyChanged("MasterPage");
 			}
@@ -146,7 +146,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Theme; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Theme", _fld__Theme, value);
+				OdbClassHelper.CheckAssign(this, "Theme", _fld__Theme, value);
 				_fld__Theme = value;
 				FirePropertyChanged("Theme");
 			}
@@ -158,7 +158,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Modifier; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Modifier", _fld__Modifier, value);
+				OdbClassHelper.CheckAssign(this, "Modifier", _fld__Modifier, value);
 				_fld__Modifier = value;
 				FirePropertyChanged("Modifier");
 			}
@@ -170,7 +170,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Stamp; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Stamp", _fld__Stamp, value);
+				OdbClassHelper.CheckAssign(this, "Stamp", _fld__Stamp, value);
 				_fld__Stamp = value;
 				FirePropertyChanged("Stamp");
 			}
@@ -182,7 +182,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__Locked; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Locked", _fld__Locked, value);
+				OdbClassHelper.CheckAssign(this, "Locked", _fld__Locked, value);
 				_fld__Locked = value;
 				FirePropertyChanged("Locked");
 			}
@@ -222,15 +222,15 @@ namespace Telerik.Cms.Data
 			get { return _fld__Application; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "Application", _fld__Application, value);
+				OdbClassHelper.CheckAssign(this, "Application", _fld__Application, value);
 				_fld__Application = value;
 				FirePropertyChanged("Application");
 				// Application is part of both foreign keys, so both cached links are dropped and
 				// recomputed.
 				_fld__Parent.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Parent));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Parent));
 				_fld__Template.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Template));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Template));
 			}
 		}
 
@@ -247,13 +247,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Parent.Resolve(new PageContentBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__LangID, _fld__ID), (IOdbView)this);
+					_fld__Parent.Resolve(new PageContentBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__LangID, _fld__ID), this);
 				}
 				return _fld__Parent.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Parent", _fld__Parent, value);
+				OdbClassHelper.CheckLinkAssign(this, "Parent", _fld__Parent, value);
 				// Clearing the parent also clears Application, which the Template link shares, so
 				// the template link is cleared as well.
 				if (value == null)
@@ -276,11 +276,11 @@ namespace Telerik.Cms.Data
 			get { return _fld__TemplateID; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "TemplateID", _fld__TemplateID, value);
+				OdbClassHelper.CheckAssign(this, "TemplateID", _fld__TemplateID, value);
 				_fld__TemplateID = value;
 				FirePropertyChanged("TemplateID");
 				_fld__Template.Unresolve();
-				OdbClassHelper.UpdateFK((IOdbView)this, typeof(FK__Template));
+				OdbClassHelper.UpdateFK(this, typeof(FK__Template));
 			}
 		}
 
@@ -295,13 +295,13 @@ namespace Telerik.Cms.Data
 				}
 				else
 				{
-					_fld__Template.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__TemplateID), (IOdbView)this);
+					_fld__Template.Resolve(new PageBase.PrimaryKey(((IOdbView)this).Provider, _fld__Application, _fld__TemplateID), this);
 				}
 				return _fld__Template.Value;
 			}
 			set
 			{
-				OdbClassHelper.CheckLinkAssign((IOdbView)this, "Template", _fld__Template, value);
+				OdbClassHelper.CheckLinkAssign(this, "Template", _fld__Template, value);
 				if (value == null)
 				{
 					Application = null;
@@ -324,7 +324,7 @@ namespace Telerik.Cms.Data
 
 		public virtual void FirePropertyChanged(string propertyName)
 		{
-			OdbClassHelper.PropertyChanged(propertyChanged, (IOdbClass)this, propertyName);
+			OdbClassHelper.PropertyChanged(propertyChanged, this, propertyName);
 		}
 
 		ObKey IOdbClass.GetPrimaryKey()
@@ -340,9 +340,9 @@ namespace Telerik.Cms.Data
 
 		IOdbView IOdbView.LoadDSData(OdbSerializationLoad serInfo)
 		{
-			OdbClassHelper.BeginLoadClass((IOdbClass)this, serInfo);
+			OdbClassHelper.BeginLoadClass(this, serInfo);
 			nn_LoadDSData(serInfo);
-			return OdbClassHelper.EndLoadClass((IOdbClass)this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
+			return OdbClassHelper.EndLoadClass(this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
 		}
 
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
@@ -380,35 +380,35 @@ namespace Telerik.Cms.Data
 
 		protected virtual void nn_LoadedDSData(GroupLoader loader)
 		{
-			CmsControls_static.LoadRelation2(loader, new StagedControlLink.FK__Page(((IOdbClass)this).GetPrimaryKey()), (string)null);
-			if (LinkToAttribute.LoadedInGroup(loader, (string)null))
+			CmsControls_static.LoadRelation2(loader, new StagedControlLink.FK__Page(((IOdbClass)this).GetPrimaryKey()), null);
+			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
-				LinkToAttribute.PreloadLink((IOdbView)Parent);
+				LinkToAttribute.PreloadLink(Parent);
 			}
-			if (LinkToAttribute.LoadedInGroup(loader, (string)null))
+			if (LinkToAttribute.LoadedInGroup(loader, null))
 			{
-				LinkToAttribute.PreloadLink((IOdbView)Template);
+				LinkToAttribute.PreloadLink(Template);
 			}
 		}
 
 		void IOdbView.SaveDSData(OdbSerializationSave serInfo)
 		{
-			OdbClassHelper.SaveClass((IOdbView)this, serInfo);
+			OdbClassHelper.SaveClass(this, serInfo);
 			nn_SaveDSData(serInfo);
 		}
 
 		protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
-			serInfo.SetValue("LangID", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__LangID), IntegerValueAttribute.ValueToDS(_org__LangID), typeof(int));
-			serInfo.SetValue("ID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
-			serInfo.SetValue("Version", (IOdbView)this, IntegerValueAttribute.ValueToDS(_fld__Version), IntegerValueAttribute.ValueToDS(_org__Version), typeof(int));
-			serInfo.SetValue("MasterPage", (IOdbView)this, _fld__MasterPage, _org__MasterPage, typeof(string));
-			serInfo.SetValue("Theme", (IOdbView)this, _fld__Theme, _org__Theme, typeof(string));
-			serInfo.SetValue("Modifier", (IOdbView)this, _fld__Modifier, _org__Modifier, typeof(string));
-			serInfo.SetValue("Stamp", (IOdbView)this, UtcModifiedValueAttribute.ValueToDS(_fld__Stamp), UtcModifiedValueAttribute.ValueToDS(_org__Stamp), typeof(DateTime));
-			serInfo.SetValue("Locked", (IOdbView)this, BooleanValueAttribute.SaveAsBool(_fld__Locked), BooleanValueAttribute.SaveAsBool(_org__Locked), typeof(bool));
-			serInfo.SetValue("Application", (IOdbView)this, _fld__Application, _org__Application, typeof(string));
-			serInfo.SetValue("TemplateID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__TemplateID), GuidValueAttribute.ValueToDS(_org__TemplateID), typeof(Guid));
+			serInfo.SetValue("LangID", this, IntegerValueAttribute.ValueToDS(_fld__LangID), IntegerValueAttribute.ValueToDS(_org__LangID), typeof(int));
+			serInfo.SetValue("ID", this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
+			serInfo.SetValue("Version", this, IntegerValueAttribute.ValueToDS(_fld__Version), IntegerValueAttribute.ValueToDS(_org__Version), typeof(int));
+			serInfo.SetValue("MasterPage", this, _fld__MasterPage, _org__MasterPage, typeof(string));
+			serInfo.SetValue("Theme", this, _fld__Theme, _org__Theme, typeof(string));
+			serInfo.SetValue("Modifier", this, _fld__Modifier, _org__Modifier, typeof(string));
+			serInfo.SetValue("Stamp", this, UtcModifiedValueAttribute.ValueToDS(_fld__Stamp), UtcModifiedValueAttribute.ValueToDS(_org__Stamp), typeof(DateTime));
+			serInfo.SetValue("Locked", this, BooleanValueAttribute.SaveAsBool(_fld__Locked), BooleanValueAttribute.SaveAsBool(_org__Locked), typeof(bool));
+			serInfo.SetValue("Application", this, _fld__Application, _org__Application, typeof(string));
+			serInfo.SetValue("TemplateID", this, GuidValueAttribute.ValueToDS(_fld__TemplateID), GuidValueAttribute.ValueToDS(_org__TemplateID), typeof(Guid));
 		}
 
 		public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache)
@@ -416,23 +416,23 @@ namespace Telerik.Cms.Data
 			// The current values become the baseline before creation, so a later undo returns to
 			// the state at creation.
 			nn_committed();
-			OdbClassHelper.CreateClass((IOdbClass)this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.CreateClass(this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		void IOdbClass.Undelete()
 		{
-			OdbClassHelper.UndeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.UndeleteClass(this, ref nn_state);
 		}
 
 		void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache)
 		{
-			OdbClassHelper.AttachProvider((IOdbClass)this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.AttachProvider(this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		public virtual void Delete()
 		{
 			nn_DeleteObject();
-			OdbClassHelper.DeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.DeleteClass(this, ref nn_state);
 		}
 
 		protected virtual void nn_DeleteObject()
@@ -442,7 +442,7 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.BeginCommit()
 		{
-			OdbClassHelper.VerifyClass((IOdbClass)this);
+			OdbClassHelper.VerifyClass(this);
 			nn_verifyData();
 		}
 
@@ -470,12 +470,12 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.Join(Transaction tran)
 		{
-			OdbClassHelper.JoinTransaction((IOdbClass)this, tran, ref nn_transaction, ref nn_state);
+			OdbClassHelper.JoinTransaction(this, tran, ref nn_transaction, ref nn_state);
 		}
 
 		void IOdbClass.Leave(Transaction tran, bool undo)
 		{
-			OdbClassHelper.LeaveTransaction((IOdbClass)this, tran, undo, ref nn_transaction, ref nn_state);
+			OdbClassHelper.LeaveTransaction(this, tran, undo, ref nn_transaction, ref nn_state);
 			if (undo)
 			{
 				// An undone transaction restores every field from its last committed value and
@@ -790,7 +790,7 @@ namespace Telerik.Cms.Data
 				return;
 			}
 
-			IOdbClass master = (IOdbClass)this;
+			IOdbClass master = this;
 			IOdbClass published = Parent;
 			// The published row may belong to another transaction. It is moved into this one so
 			// the copy and the version change commit together.

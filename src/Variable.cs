@@ -37,7 +37,7 @@ public class Variable : IOdbClass, IOdbView, INotifyPropertyChanged
 
 	public Variable()
 	{
-		OdbClassHelper.ContructClass(this as IOdbView);
+		OdbClassHelper.ContructClass(this);
  	}
 
 	#endregion 
@@ -80,7 +80,7 @@ public class Variable : IOdbClass, IOdbView, INotifyPropertyChanged
 		{ 
 			// Part of the primary key; assigned through CheckCPAssign, whereas Value uses
 			// CheckAssign.
-			OdbClassHelper.CheckCPAssign(this as IOdbView, "Application", _fld__Application, value);
+			OdbClassHelper.CheckCPAssign(this, "Application", _fld__Application, value);
 			_fld__Application = value;
 			FirePropertyChanged("Application");
 		}
@@ -94,7 +94,7 @@ public class Variable : IOdbClass, IOdbView, INotifyPropertyChanged
 	{
 		set 
 		{ 
-			OdbClassHelper.CheckCPAssign(this as IOdbView, "Name", _fld__Name, value);
+			OdbClassHelper.CheckCPAssign(this, "Name", _fld__Name, value);
 			_fld__Name = value;
 			FirePropertyChanged("Name");
 		}
@@ -107,7 +107,7 @@ public class Variable : IOdbClass, IOdbView, INotifyPropertyChanged
 	{
 		set 
 		{ 
-			OdbClassHelper.CheckAssign(this as IOdbView, "Value", _fld__Value, value);
+			OdbClassHelper.CheckAssign(this, "Value", _fld__Value, value);
 			_fld__Value = value;
 			FirePropertyChanged("Value");
 		}

@@ -275,7 +275,7 @@ namespace Telerik.Cms.Data
 
 		public WebControlBase()
 		{
-			OdbClassHelper.ContructClass((IOdbView)this);
+			OdbClassHelper.ContructClass(this);
 		}
 
 		OdbDataProvider IOdbView.Provider
@@ -305,7 +305,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__ID; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ID", _fld__ID, value);
+				OdbClassHelper.CheckCPAssign(this, "ID", _fld__ID, value);
 				_fld__ID = value;
 				FirePropertyChanged("ID");
 			}
@@ -321,7 +321,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__TypeName; }
 			set
 			{
-				OdbClassHelper.CheckAssign((IOdbView)this, "TypeName", _fld__TypeName, value);
+				OdbClassHelper.CheckAssign(this, "TypeName", _fld__TypeName, value);
 				_fld__TypeName = value;
 				FirePropertyChanged("TypeName");
 				this.controlType = null;
@@ -335,7 +335,7 @@ namespace Telerik.Cms.Data
 			get { return _fld__ItemType; }
 			set
 			{
-				OdbClassHelper.CheckCPAssign((IOdbView)this, "ItemType", _fld__ItemType, value);
+				OdbClassHelper.CheckCPAssign(this, "ItemType", _fld__ItemType, value);
 				_fld__ItemType = value;
 				FirePropertyChanged("ItemType");
 			}
@@ -400,7 +400,7 @@ namespace Telerik.Cms.Data
 
 		public virtual void FirePropertyChanged(string propertyName)
 		{
-			OdbClassHelper.PropertyChanged(PropertyChanged, (IOdbClass)this, propertyName);
+			OdbClassHelper.PropertyChanged(PropertyChanged, this, propertyName);
 		}
 
 		ObKey IOdbClass.GetPrimaryKey()
@@ -414,9 +414,9 @@ namespace Telerik.Cms.Data
 
 		IOdbView IOdbView.LoadDSData(OdbSerializationLoad serInfo)
 		{
-			OdbClassHelper.BeginLoadClass((IOdbClass)this, serInfo);
+			OdbClassHelper.BeginLoadClass(this, serInfo);
 			nn_LoadDSData(serInfo);
-			return OdbClassHelper.EndLoadClass((IOdbClass)this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
+			return OdbClassHelper.EndLoadClass(this, serInfo, ref nn_state, ref nn_transaction, ref nn_provider, ref nn_cache);
 		}
 
 		protected virtual void nn_LoadDSData(OdbSerializationLoad serInfo)
@@ -441,21 +441,21 @@ namespace Telerik.Cms.Data
 
 		protected virtual void nn_LoadedDSData(GroupLoader loader)
 		{
-			Attributes_static.LoadRelation2(loader, new HtmlAttribute.FK__Control(((IOdbClass)this).GetPrimaryKey()), (string)null);
-			Properties_static.LoadRelation2(loader, new CmsControlProperty.FK__Parent(((IOdbClass)this).GetPrimaryKey()), (string)null);
+			Attributes_static.LoadRelation2(loader, new HtmlAttribute.FK__Control(((IOdbClass)this).GetPrimaryKey()), null);
+			Properties_static.LoadRelation2(loader, new CmsControlProperty.FK__Parent(((IOdbClass)this).GetPrimaryKey()), null);
 		}
 
 		void IOdbView.SaveDSData(OdbSerializationSave serInfo)
 		{
-			OdbClassHelper.SaveClass((IOdbView)this, serInfo);
+			OdbClassHelper.SaveClass(this, serInfo);
 			nn_SaveDSData(serInfo);
 		}
 
 		protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
 		{
-			serInfo.SetValue("ID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
-			serInfo.SetValue("Type", (IOdbView)this, _fld__TypeName, _org__TypeName, typeof(string));
-			serInfo.SetValue("ItemType", (IOdbView)this, _fld__ItemType, _org__ItemType, typeof(string));
+			serInfo.SetValue("ID", this, GuidValueAttribute.ValueToDS(_fld__ID), GuidValueAttribute.ValueToDS(_org__ID), typeof(Guid));
+			serInfo.SetValue("Type", this, _fld__TypeName, _org__TypeName, typeof(string));
+			serInfo.SetValue("ItemType", this, _fld__ItemType, _org__ItemType, typeof(string));
 		}
 
 		/// <summary>
@@ -473,7 +473,7 @@ namespace Telerik.Cms.Data
 				_fld__ItemType = GetType().Name;
 			}
 			nn_committed();
-			OdbClassHelper.CreateClass((IOdbClass)this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.CreateClass(this, tran, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 
 			if (this.control != null)
 			{
@@ -483,18 +483,18 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.Undelete()
 		{
-			OdbClassHelper.UndeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.UndeleteClass(this, ref nn_state);
 		}
 
 		void IOdbView.Attach(OdbDataProvider provider, ObDataCache cache)
 		{
-			OdbClassHelper.AttachProvider((IOdbClass)this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
+			OdbClassHelper.AttachProvider(this, provider, cache, ref nn_state, ref nn_provider, ref nn_cache);
 		}
 
 		public virtual void Delete()
 		{
 			nn_DeleteObject();
-			OdbClassHelper.DeleteClass((IOdbClass)this, ref nn_state);
+			OdbClassHelper.DeleteClass(this, ref nn_state);
 		}
 
 		protected virtual void nn_DeleteObject()
@@ -505,7 +505,7 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.BeginCommit()
 		{
-			OdbClassHelper.VerifyClass((IOdbClass)this);
+			OdbClassHelper.VerifyClass(this);
 			nn_verifyData();
 		}
 
@@ -523,12 +523,12 @@ namespace Telerik.Cms.Data
 
 		void IOdbClass.Join(Transaction tran)
 		{
-			OdbClassHelper.JoinTransaction((IOdbClass)this, tran, ref nn_transaction, ref nn_state);
+			OdbClassHelper.JoinTransaction(this, tran, ref nn_transaction, ref nn_state);
 		}
 
 		void IOdbClass.Leave(Transaction tran, bool undo)
 		{
-			OdbClassHelper.LeaveTransaction((IOdbClass)this, tran, undo, ref nn_transaction, ref nn_state);
+			OdbClassHelper.LeaveTransaction(this, tran, undo, ref nn_transaction, ref nn_state);
 			if (undo)
 			{
 				nn_undo();
