@@ -428,7 +428,6 @@ namespace Telerik.Cms.Data
                 if (this.ChildPages.Count > 0)
                 {
                     this.ChildPages_static.Sort("Ordinal", ListSortDirection.Ascending);
-                    return this.ChildPages_static;
                 }
 
                 return this.ChildPages_static;
@@ -441,16 +440,14 @@ namespace Telerik.Cms.Data
         /// <param name="langVersion">The language version.</param>
         public void DeleteLanguageVersion(IPageContent langVersion)
         {
-            IOdbClass subPage = (IOdbClass)langVersion;
+            IOdbClass langVersionClass = (IOdbClass)langVersion;
 
             // Without an existing transaction a new one is created here and committed at once.
-            Transaction trans = subPage.CurrentTransaction;
+            Transaction trans = langVersionClass.CurrentTransaction;
             if (trans == null)
             {
                 trans = new Transaction();
             }
-
-            ExecutedEventArgs executedArgs = null;
 
             PageContentBase lv = langVersion as PageContentBase;
 
@@ -460,7 +457,7 @@ namespace Telerik.Cms.Data
             // and committed just after.
             Guid id = lv.ID;
 
-            trans.Delete(subPage);
+            trans.Delete(langVersionClass);
             trans.Commit();
 
             // The page is looked up by the id of the deleted language version, and the event is
@@ -476,8 +473,7 @@ namespace Telerik.Cms.Data
                     lang = LocalizationManager.DefaultCulture.Name;
                 }
 
-                executedArgs = new ExecutedEventArgs("DeleteLanguageVersion", id, typeof(ICmsPage), new Pair(lang, page));
-                CmsManager.RaiseExecuted(this.CmsProvider, executedArgs);
+                CmsManager.RaiseExecuted(this.CmsProvider, new ExecutedEventArgs("DeleteLanguageVersion", id, typeof(ICmsPage), new Pair(lang, page)));
             }
         }
 
@@ -499,9 +495,8 @@ namespace Telerik.Cms.Data
 
             if (sourcePage.languageVersions.Count > 0)
             {
-                foreach (PageContentBase lv in sourcePage.languageVersions_static)
+                foreach (CmsPageContent sourceLangVersion in sourcePage.languageVersions_static)
                 {
-                    CmsPageContent sourceLangVersion = (CmsPageContent)lv;
                     CmsPageContent newLangVersion = (CmsPageContent)this.CreatePageContentInstance();
 
                     newLangVersion.Page = this;
@@ -544,8 +539,7 @@ namespace Telerik.Cms.Data
 
                         // Each control is deep-copied within the transaction, so the new page does
                         // not share control instances with the source.
-                        CmsWebControl targetControl = sourceControl.Control.Copy(trans);
-                        newControl.Control = targetControl;
+                        newControl.Control = sourceControl.Control.Copy(trans);
 
                         newControl.ContainerID = sourceControl.ContainerID;
                         newControl.Ordinal = sourceControl.Ordinal;
@@ -566,8 +560,7 @@ namespace Telerik.Cms.Data
             this.DeleteAllHeaderControls();
             for (int i = 0; i < sourcePage.HeaderControls.Count; i++)
             {
-                HeaderControl item = sourcePage.HeaderControls_static[i];
-                this.AddHeaderControl(item.LoadControl());
+                this.AddHeaderControl(sourcePage.HeaderControls_static[i].LoadControl());
             }
         }
 
@@ -830,7 +823,8 @@ namespace Telerik.Cms.Data
         {
             get
             {
-                return (ISecured)((ISecuredBase)this).Parent;
+                return ((ISecuredBase)this).Parent;
+
             }
 
             set

@@ -257,7 +257,7 @@ namespace Telerik.Cms.Data
 		{
 			get
 			{
-				return ((IPagesContainer)this.CmsPage).Pages;
+				return this.CmsPage.Pages;
 			}
 		}
 
@@ -377,8 +377,8 @@ namespace Telerik.Cms.Data
 		/// </summary>
 		public Telerik.Workflow.WorkflowInstance GetWorkflow()
 		{
-			// This reads through the ICmsPage interface rather than the field.
-			Guid workflowID = ((ICmsPage)this).WorkflowID;
+			Guid workflowID = this.WorkflowID;
+
 			
 			if (workflowID != Guid.Empty)
 			{

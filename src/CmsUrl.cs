@@ -492,12 +492,10 @@ namespace Telerik.Cms.Data
 
 			protected override bool KeysEqual(ObKey key)
 			{
-				// Application is compared by string value. The trailing true has no effect on the
-				// result.
+				// Application is compared by string value.
 				return
 					this.f__Application == ((PrimaryKey)key).f__Application &&
-					this.f__ID.Equals(((PrimaryKey)key).f__ID) &&
-				true;
+					this.f__ID.Equals(((PrimaryKey)key).f__ID);
 			}
 			protected override int KeysHash()
 			{
@@ -540,8 +538,8 @@ namespace Telerik.Cms.Data
 			{
 				return
 					this.f__Application == ((FK__Page)key).f__Application &&
-					this.f__PageID.Equals(((FK__Page)key).f__PageID) &&
-				true;
+					this.f__PageID.Equals(((FK__Page)key).f__PageID);
+
 			}
 			protected override int KeysHash()
 			{

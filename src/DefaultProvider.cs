@@ -1136,9 +1136,7 @@ namespace Telerik.Cms.Data
 		public override IList GetPagesForControl(Type type)
 		{
 			// общо решение	
-			IList result = new List<ICmsPage>();
-
-			return result;
+			return new List<ICmsPage>();
 		}
 
 		/// <summary>
@@ -1434,10 +1432,8 @@ namespace Telerik.Cms.Data
             templates.Columns.Add("MasterPage", typeof(string));
             templates.Columns.Add("Theme", typeof(string));
 
-            IList queryTemplates = GetTemplates();
-
             DataRow dr;
-            foreach (CmsTemplateContent template in queryTemplates)
+            foreach (CmsTemplateContent template in GetTemplates())
             {
                 dr = templates.NewRow();
                 dr["ID"] = template.ID;
@@ -1795,8 +1791,7 @@ namespace Telerik.Cms.Data
                 tran.Create(link, odbProvider);
                 tran.Create(control, odbProvider);
 
-                DataRow[] propertiesRows = drControl.GetChildRows("controlProperties");
-                ImportControlProperties(tran, control, propertiesRows);
+                ImportControlProperties(tran, control, drControl.GetChildRows("controlProperties"));
 
                 // Once one rewriter widget is found, the remaining controls are not checked.
                 // Controls whose type cannot be resolved are treated as not being rewriters.
@@ -2527,9 +2522,8 @@ WHERE
                         // get pages and replace
                         List<PageItemContainer> pageItems = new List<PageItemContainer>();
                         
-                        IList pages = GetPages();
+                        foreach (ICmsPage cmsPage in GetPages())
 
-                        foreach (ICmsPage cmsPage in pages)
                         {
                             pageItems.Add(new PageItemContainer(cmsPage.ID, cmsPage.DefaultUrl.Url));
                         }

@@ -60,7 +60,7 @@ namespace Telerik.Cms.Data
 				if (HeaderControls.Count > 0)
 					return HeaderControls_static;
 
-				return HeaderControls as System.Collections.IList;
+				return HeaderControls;
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace Telerik.Cms.Data
 			// the transaction when its foreign key is set.
 			instance.Page = this;
 
-			return instance as IHeaderControl;
+			return instance;
 		}
 
 		/// <summary>
@@ -480,7 +480,8 @@ namespace Telerik.Cms.Data
 							// rebuilt when versions are added later.
 							if (LocalizationManager.TryGetCulture(langId, out culture))
 							{
-								this.langVersions.Add(item.LangID, item as IPageContent);
+								this.langVersions.Add(item.LangID, item);
+
 							}
 						}
 					}

@@ -135,9 +135,8 @@ namespace Telerik.Cms.Data
         {
             get
             {
-                string providerName = DefaultProvider.Current.SecurityManager.Provider.Name;
+                return DefaultProvider.Current.SecurityManager.Provider.Name;
 
-                return providerName;
             }
         }
 

@@ -39,12 +39,11 @@ namespace Telerik.Cms.Data
 		/// </summary>
 		public static RootPageQuery GetResults(string p__Application)
 		{
-			RootPageQuery Qur;
+			RootPageQuery query = new RootPageQuery();
+			query.Application = p__Application;
+			query.LoadAll();
+			return query;
 
-			Qur = new RootPageQuery();
-			Qur.Application = p__Application;
-			Qur.LoadAll();
-			return Qur;
 		}
 	}
 }

@@ -686,20 +686,20 @@ namespace Telerik.Cms.Data
 		{
 			Locked = false;
 
-			PageContentBase staged = (PageContentBase)Parent;
+			PageContentBase published = Parent;
 
-			if (staged is CmsPageContent && ((CmsPageContent)staged).CmsProvider.AllowPageWorkflow)
+			if (published is CmsPageContent && ((CmsPageContent)published).CmsProvider.AllowPageWorkflow)
 			{
 				// A fresh workflow ID is used each time. Status 1 marks the page as waiting for
 				// approval instead of publishing it.
 				Guid id = Guid.NewGuid();
 				StartWorkflow(id);
-				if (((IOdbClass)staged).CurrentTransaction == null)
+				if (((IOdbClass)published).CurrentTransaction == null)
 				{
-					((IOdbClass)this).CurrentTransaction.Join(staged);
+					((IOdbClass)this).CurrentTransaction.Join(published);
 				}
-				((CmsPageContent)staged).WorkflowID = id;
-				((CmsPageContent)staged).WorkflowStatus = 1;
+				((CmsPageContent)published).WorkflowID = id;
+				((CmsPageContent)published).WorkflowStatus = 1;
 				((IOdbClass)this).CurrentTransaction.Commit();
 			}
 			else
@@ -790,17 +790,17 @@ namespace Telerik.Cms.Data
 				return;
 			}
 
-			IOdbClass master = this;
+			IOdbClass staged = this;
 			IOdbClass published = Parent;
 			// The published row may belong to another transaction. It is moved into this one so
 			// the copy and the version change commit together.
-			if (published.CurrentTransaction != null && published.CurrentTransaction != master.CurrentTransaction)
+			if (published.CurrentTransaction != null && published.CurrentTransaction != staged.CurrentTransaction)
 			{
 				published.CurrentTransaction.Leave(published);
 			}
 			if (published.CurrentTransaction == null)
 			{
-				master.CurrentTransaction.Join((IOdbClass)Parent);
+				staged.CurrentTransaction.Join(Parent);
 			}
 
 			Copy(this, Parent);
@@ -841,7 +841,7 @@ namespace Telerik.Cms.Data
 			
 			// The Executed events are raised only after commit, so handlers see the saved state. A
 			// cancelled Executing event returns before anything is changed.
-			master.CurrentTransaction.Commit();
+			staged.CurrentTransaction.Commit();
 
 			CmsManager.RaiseExecuted(CmsProvider,
 			                         new ExecutedEventArgs("Publish", Parent.ID, typeOfPage, Parent));
@@ -884,7 +884,7 @@ namespace Telerik.Cms.Data
 
 			tran.Create(ctrl, ((IOdbView)this).Provider);
 
-			AddControl(containerId, (ICmsWebControl)ctrl, ordinal);
+			AddControl(containerId, ctrl, ordinal);
 		}
 
 		public void AddControl(string containerId, Control control)
@@ -913,7 +913,7 @@ namespace Telerik.Cms.Data
 
 			tran.Create(ctrl, ((IOdbView)this).Provider);
 
-			AddControl(containerId, (ICmsWebControl)ctrl, ordinal);
+			AddControl(containerId, ctrl, ordinal);
 		}
 
 		public void AddControl(string containerId, string name, Control control)
@@ -934,7 +934,7 @@ namespace Telerik.Cms.Data
 			tran.Create(ctrl, ((IOdbView)this).Provider);
 
 			ctrl.Name = name;
-			AddControl(containerId, (ICmsWebControl)ctrl);
+			AddControl(containerId, ctrl);
 		}
 
 		/// <summary>
@@ -1013,7 +1013,7 @@ namespace Telerik.Cms.Data
 				throw new ArgumentNullException("control");
 			}
 
-			MoveControl(((IWebControlBase)control).ID, containerId, ordinal);
+			MoveControl(control.ID, containerId, ordinal);
 		}
 
 		public void MoveControl(Guid id, string containerId, int ordinal)
@@ -1100,7 +1100,7 @@ namespace Telerik.Cms.Data
 				throw new ArgumentNullException("control");
 			}
 
-			RemoveControl(((IWebControlBase)control).ID);
+			RemoveControl(control.ID);
 		}
 
 		/// <summary>
@@ -1418,14 +1418,14 @@ namespace Telerik.Cms.Data
 					// rewriter hash. A broken deployment does not stop publishing.
 					try
 					{
-						string hash = GetRewriterServiceType(c);
-						if (!String.IsNullOrEmpty(hash))
+						string serviceType = GetRewriterServiceType(c);
+						if (!String.IsNullOrEmpty(serviceType))
 						{
 							if (sb == null)
 							{
 								sb = new StringBuilder();
 							}
-							sb.Append(hash);
+							sb.Append(serviceType);
 						}
 					}
 					catch (FileNotFoundException)
@@ -1490,8 +1490,7 @@ namespace Telerik.Cms.Data
 					StagedControlLink link = new StagedControlLink();
 					link.Page = target;
 
-					CmsWebControl c = sourceLink.Control.Copy(tran);
-					link.Control = c;
+					link.Control = sourceLink.Control.Copy(tran);
 
 					link.ContainerID = sourceLink.ContainerID;
 					link.Ordinal = sourceLink.Ordinal;
@@ -1540,8 +1539,7 @@ namespace Telerik.Cms.Data
 					StagedControlLink link = new StagedControlLink();
 					link.Page = target;
 
-					CmsWebControl c = sourceLink.Control.Copy(tran);
-					link.Control = c;
+					link.Control = sourceLink.Control.Copy(tran);
 
 					link.ContainerID = sourceLink.ContainerID;
 					link.Ordinal = sourceLink.Ordinal;

@@ -337,7 +337,8 @@ namespace Telerik.Cms.Data {
             foreach (CmsTemplateContent item in query) {
                 if (((!(string.IsNullOrEmpty(this.Name)) 
                             && (this.Name.ToLower() == item.Name.ToLower()))
-                            && ((object)item != (object)this.CurrentLanguageVersion))) {
+                            && (item != this.CurrentLanguageVersion)
+)) {
                     throw new ArgumentException(string.Format(Messages.TemplateWithSameName, this.Name));
                 }
                 else {
