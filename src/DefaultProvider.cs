@@ -198,26 +198,26 @@ namespace Telerik.Cms.Data
 
         private void SetVariable(string name, string value, Transaction tran, bool global)
         {
-            Variable var = new Variable();
+            Variable variable = new Variable();
             // "_" is the application key for global variables, such as the schema version, that
             // are shared by every application.
-            var.Application = global ? "_" : app;
-            var.Name = name;
+            variable.Application = global ? "_" : app;
+            variable.Name = name;
 
             Variable existing;
             // An existing variable is joined to the transaction and overwritten; a missing one is
             // created. Either way the value is set afterwards, while it is part of the
             // transaction.
-            if ((existing = (Variable)OdbClass.LoadByPrimaryKey(var, odbProvider, ObDataCache.Current)) == null)
+            if ((existing = (Variable)OdbClass.LoadByPrimaryKey(variable, odbProvider, ObDataCache.Current)) == null)
 			{
-                tran.Create(var, odbProvider);
+                tran.Create(variable, odbProvider);
 			}
             else
             {
-                tran.Join(var = existing);
+                tran.Join(variable = existing);
             }
 
-            var.Value = value;
+            variable.Value = value;
         }
 
         /// <summary>
@@ -232,13 +232,13 @@ namespace Telerik.Cms.Data
 
         private string GetVariable(string name, bool global)
         {
-            Variable var = new Variable();
-            var.Application = global ? "_" : app;
-            var.Name = name;
+            Variable variable = new Variable();
+            variable.Application = global ? "_" : app;
+            variable.Name = name;
 
-            if ((var = (Variable)OdbClass.LoadByPrimaryKey(var, odbProvider, ObDataCache.Current)) != null)
+            if ((variable = (Variable)OdbClass.LoadByPrimaryKey(variable, odbProvider, ObDataCache.Current)) != null)
             {
-                return var.Value;
+                return variable.Value;
             }
 
             // A missing variable reads as an empty string, never null.
@@ -1103,15 +1103,15 @@ namespace Telerik.Cms.Data
 		{
 			Transaction tran = new Transaction();
 
-			PageTemplate temp = new PageTemplate();
-			temp.Application = Application;
-			temp.Name = name;
+			PageTemplate template = new PageTemplate();
+			template.Application = Application;
+			template.Name = name;
 			
-			tran.Create(temp, odbProvider);
+			tran.Create(template, odbProvider);
 
-			temp.CreateLanguageVersion();
+			template.CreateLanguageVersion();
 
-			return temp;
+			return template;
 		}
 
         /// <summary>
@@ -1447,18 +1447,18 @@ namespace Telerik.Cms.Data
             }
 
 
-            IPagesContainer queryPages = null;
+            IPagesContainer container = null;
             if (parentPageId != Guid.Empty)
             {
-                queryPages = GetPage(parentPageId, false) as IPagesContainer;
+                container = GetPage(parentPageId, false) as IPagesContainer;
             }
             // An unknown parent ID, or one that is not a page container, falls back to the whole
             // site from the root.
-            if (queryPages == null)
+            if (container == null)
             {
-                queryPages = (RootPage)GetRootPage();
+                container = (RootPage)GetRootPage();
             }
-            ExportPagesReqursive(queryPages, dataSet, 0);
+            ExportPagesReqursive(container, dataSet, 0);
 
             // not really pages
             DataTable vars = new DataTable("Variables");
@@ -2417,18 +2417,18 @@ namespace Telerik.Cms.Data
                         valueParam.DbType = DbType.String;
                         deleteCmd.Parameters.Add(valueParam);
 
-                        using (StreamReader slamWordReader = new StreamReader(fullPath))
+                        using (StreamReader templateListReader = new StreamReader(fullPath))
                         {
-                            string vpp;
-                            while ((vpp = slamWordReader.ReadLine()) != null)
+                            string templatePath;
+                            while ((templatePath = templateListReader.ReadLine()) != null)
                             {
                                 // Only lines under the control templates folder are used. Because
                                 // the parameter feeds a LIKE, each line acts as a pattern.
-                                if (vpp.StartsWith("~/Sitefinity/ControlTemplates/"))
+                                if (templatePath.StartsWith("~/Sitefinity/ControlTemplates/"))
                                 {
                                     try
                                     {
-                                        valueParam.Value = vpp;
+                                        valueParam.Value = templatePath;
                                         deleteCmd.ExecuteNonQuery();
                                     }
                                     catch
@@ -2533,7 +2533,7 @@ WHERE
                             return;
                         }
                         
-                        IDbCommand slam = connection.CreateCommand();
+                        IDbCommand selectCmd = connection.CreateCommand();
                         IDbCommand update = connection.CreateCommand();
 
                         // The parameter prefix depends on the database client: ":" for Oracle, "?"
@@ -2570,11 +2570,11 @@ WHERE
                         update.Parameters.Add(p);
 
                         // for each page find containers
-                        slam.CommandText = string.Format("select ControlID, Name, Value FROM sf_CmsControlProperty where Name='Content' and Value LIKE {0}Pattern", parameter);
-                        IDbDataParameter patternParam = slam.CreateParameter();
+                        selectCmd.CommandText = string.Format("select ControlID, Name, Value FROM sf_CmsControlProperty where Name='Content' and Value LIKE {0}Pattern", parameter);
+                        IDbDataParameter patternParam = selectCmd.CreateParameter();
                         patternParam.ParameterName = "Pattern";
                         patternParam.DbType = DbType.String;
-                        slam.Parameters.Add(patternParam);
+                        selectCmd.Parameters.Add(patternParam);
 
                         string newValue;
                         foreach (PageItemContainer pageItem in pageItems)
@@ -2583,9 +2583,9 @@ WHERE
                             {
                                 List<GenericContentProperty> items = new List<GenericContentProperty>();
                                 
-                                // load with slam command
+                                // load with the select command
                                 patternParam.Value = "%" + pageItem.Url.Substring(2) + "%";
-                                IDataReader reader = slam.ExecuteReader();
+                                IDataReader reader = selectCmd.ExecuteReader();
                                 while (reader.Read())
                                 {
                                     items.Add(new GenericContentProperty(reader.GetGuid(0), reader.GetString(1), reader.GetString(2)));

@@ -214,9 +214,9 @@ namespace Telerik.Cms.Data
             {
                 res = new Dictionary<string, ApplicationPermission>();
 
-                IEnumerable<IAccessPermisson> parmissions = DefaultProvider.Current.SecurityManager.GetPermissions(this, roleProvider);
+                IEnumerable<IAccessPermisson> accessPermissions = DefaultProvider.Current.SecurityManager.GetPermissions(this, roleProvider);
 
-                foreach (IAccessPermisson p in parmissions)
+                foreach (IAccessPermisson p in accessPermissions)
                 {
                     res.Add(p.Role, new ApplicationPermission(p.Grant, p.Deny));
                 }

@@ -34,7 +34,7 @@ namespace Telerik.Cms.Data {
         
         private string _org__Output;
         
-        private System.ComponentModel.PropertyChangedEventHandler i;
+        private System.ComponentModel.PropertyChangedEventHandler propertyChanged;
         
         public OutputCache() {
             Nolics.ORMapper.Base.OdbClassHelper.ContructClass(this);
@@ -96,17 +96,17 @@ namespace Telerik.Cms.Data {
             // other's handlers in the Combine/Remove read-modify-write.
             [MethodImpl(MethodImplOptions.Synchronized)]
             add {
-                this.i = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(this.i, value)));
+                this.propertyChanged = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Combine(this.propertyChanged, value)));
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove {
-                this.i = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(this.i, value)));
+                this.propertyChanged = ((System.ComponentModel.PropertyChangedEventHandler)(System.Delegate.Remove(this.propertyChanged, value)));
             }
         }
         
         public virtual void FirePropertyChanged(string propertyName) {
             // Passes the current delegate, which may be null when there are no subscribers.
-            Nolics.ORMapper.Base.OdbClassHelper.PropertyChanged(this.i, this, propertyName);
+            Nolics.ORMapper.Base.OdbClassHelper.PropertyChanged(this.propertyChanged, this, propertyName);
         }
         
         Nolics.ORMapper.Base.ObKey Nolics.ORMapper.Base.IOdbClass.GetPrimaryKey() {

@@ -25,7 +25,7 @@ namespace Nolics.ORMapper.Base
         /// </summary>
         public void Resolve(ObKey targetPk, IOdbView owner)
         {
-            if (this.resolved && this.value != null && this.key != null && this.key.Equals(targetPk) && Current(this.value as IOdbClass))
+            if (this.resolved && this.value != null && this.key != null && this.key.Equals(targetPk) && StillExists(this.value as IOdbClass))
             {
                 return;
             }
@@ -73,7 +73,7 @@ namespace Nolics.ORMapper.Base
         }
 
         /// <summary>False for a target that no longer exists (rolled back or deleted and committed).</summary>
-        private static bool Current(IOdbClass target)
+        private static bool StillExists(IOdbClass target)
         {
             if (target == null)
             {
