@@ -1,4 +1,4 @@
-// Jobs 11 (page history and rollback), 17 (language versions) and 18 (workflow), run through
+// Page history and rollback, language versions and workflow, run through
 // DefaultProvider and the objects it returns, as the host would call them.
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,6 @@ namespace Telerik.Cms.Data.Tests
             return history.Select(h => ((StagedPage)h).Version).ToArray();
         }
 
-        // Job 11
         [Fact]
         public void HistoryListsVersionsNewestFirstAndRollbackPublishesAnOlderOne()
         {
@@ -80,7 +79,7 @@ namespace Telerik.Cms.Data.Tests
                 page = (CmsPage)provider.GetPage(id, false);
                 Assert.Equal(new[] { 2, 1 }, Versions(page.GetAllHistory()));
                 Assert.Equal("Literal", Types(page.Controls));
-                // Publish skips its bump when the newest staged row is deleted (StagedPage.cs:806):
+                // Publish skips its bump when the newest staged row is deleted:
                 // the published version stays that of the staged row it came from
                 Assert.Equal(2, page.CurrentLanguageVersion.Version);
             });
@@ -151,7 +150,6 @@ namespace Telerik.Cms.Data.Tests
             });
         }
 
-        // Job 17
         [Fact]
         public void TitleSavedInAnotherCultureGoesToItsOwnLanguageVersion()
         {
@@ -256,7 +254,6 @@ namespace Telerik.Cms.Data.Tests
             });
         }
 
-        // Job 18
         [Fact]
         public void CheckInStartsWorkflowAndApprovedPageIsPublished()
         {
@@ -265,7 +262,7 @@ namespace Telerik.Cms.Data.Tests
                 DefaultProvider provider = Host.Start("allowPageWorkflow", "true", "pageWorkflowType", "Telerik.Workflow.PageWorkflow, Telerik");
                 Guid id = Host.NewPage(provider, "a", Guid.Empty, 0).ID;
                 Host.NewRequest();
-                StagedPage staged = (StagedPage)((StagedPage)((CmsPage)provider.GetPage(id, true)).Staged).CheckOut();
+                StagedPage staged = (StagedPage)((StagedPage)provider.GetPage(id, true).Staged).CheckOut();
                 staged.AddControl("Content", typeof(Literal), "c");
                 staged.CheckOut();
                 staged.CheckIn();

@@ -240,7 +240,7 @@ namespace Telerik.Cms.Data.Tests
             Assert.Equal("P2", p2.MenuName);
             Assert.Single(p2.Controls);
             Assert.NotEqual(srcControl, p2.Controls[0].ID);
-            Assert.Equal("Q", ((CmsPage)p2.Pages.Cast<CmsPage>().Single()).Name);
+            Assert.Equal("Q", p2.Pages.Cast<CmsPage>().Single().Name);
             Assert.Equal("Q", ((CmsPage)((CmsPage)p.GetPage(src.ID, false)).Pages[0]).Name);
         }
 

@@ -19,7 +19,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void PermissionJob()
+        public void PagePermissionsOwnerAndInheritance()
         {
             Host.As("anna", () =>
             {

@@ -1,4 +1,4 @@
-// Jobs 8, 9 and 10: staging and publishing, widgets, page <head> controls.
+// Staging and publishing, widgets, page <head> controls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,7 +58,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void StagingJob_ControlsAreEditedThenPublished()
+        public void ControlsAreEditedThenPublished()
         {
             DefaultProvider p = Host.Start();
             Guid id = Host.NewPage(p, "p", Guid.Empty, 0).ID;
@@ -217,7 +217,7 @@ namespace Telerik.Cms.Data.Tests
                 StagedPage s = CheckOut(Edit(p, b));
                 s.AddControl("Content", typeof(Literal), "first");
                 s.CheckOut();
-                s.AddControl("Content", (ICmsWebControl)shared);
+                s.AddControl("Content", shared);
                 s.CheckOut();
                 s.AddControl("Content", typeof(Literal), "last");
                 Guid first = s.Controls[0].ID;
@@ -246,7 +246,7 @@ namespace Telerik.Cms.Data.Tests
             Host.As("alice", () =>
             {
                 StagedPage s = CheckOut(Edit(p, b));
-                s.AddControl("Content", (ICmsWebControl)shared);
+                s.AddControl("Content", shared);
                 CheckOut(Edit(p, a)).CheckIn();
                 copy = Published(p, a).Controls[0].ID;
                 CheckOut(Edit(p, a)).CheckIn();
@@ -259,7 +259,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void WidgetJob_FindEditSaveReload()
+        public void WidgetFindEditSaveReload()
         {
             DefaultProvider p = Host.Start();
             Guid id = PublishedPage(p, "p");
@@ -340,7 +340,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void HeaderControlJob_AddSaveReload()
+        public void HeaderControlAddSaveReload()
         {
             DefaultProvider p = Host.Start();
             Guid id = Host.NewPage(p, "p", Guid.Empty, 0).ID;

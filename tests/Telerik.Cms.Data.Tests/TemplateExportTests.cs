@@ -85,7 +85,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void TemplateJob()
+        public void TemplatesAreCreatedDuplicatedAndDeleted()
         {
             DefaultProvider provider = Host.Start();
             IPageTemplate x = provider.CreateTemplate("x");
@@ -124,7 +124,7 @@ namespace Telerik.Cms.Data.Tests
         }
 
         [Fact]
-        public void ExportImportJob()
+        public void ExportedSiteImportsIntoAnotherStore()
         {
             DefaultProvider a = Host.Start();
             IPageTemplate t = a.CreateTemplate("t");
