@@ -824,7 +824,6 @@ namespace Telerik.Cms.Data
             get
             {
                 return ((ISecuredBase)this).Parent;
-
             }
 
             set

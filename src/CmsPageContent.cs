@@ -378,7 +378,6 @@ namespace Telerik.Cms.Data
 		public Telerik.Workflow.WorkflowInstance GetWorkflow()
 		{
 			Guid workflowID = this.WorkflowID;
-
 			
 			if (workflowID != Guid.Empty)
 			{

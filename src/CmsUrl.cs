@@ -539,7 +539,6 @@ namespace Telerik.Cms.Data
 				return
 					this.f__Application == ((FK__Page)key).f__Application &&
 					this.f__PageID.Equals(((FK__Page)key).f__PageID);
-
 			}
 			protected override int KeysHash()
 			{

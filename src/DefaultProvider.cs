@@ -2523,7 +2523,6 @@ WHERE
                         List<PageItemContainer> pageItems = new List<PageItemContainer>();
                         
                         foreach (ICmsPage cmsPage in GetPages())
-
                         {
                             pageItems.Add(new PageItemContainer(cmsPage.ID, cmsPage.DefaultUrl.Url));
                         }

@@ -481,7 +481,6 @@ namespace Telerik.Cms.Data
 							if (LocalizationManager.TryGetCulture(langId, out culture))
 							{
 								this.langVersions.Add(item.LangID, item);
-
 							}
 						}
 					}

@@ -136,7 +136,6 @@ namespace Telerik.Cms.Data
             get
             {
                 return DefaultProvider.Current.SecurityManager.Provider.Name;
-
             }
         }
 

@@ -43,7 +43,6 @@ namespace Telerik.Cms.Data
 			query.Application = p__Application;
 			query.LoadAll();
 			return query;
-
 		}
 	}
 }

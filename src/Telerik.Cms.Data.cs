@@ -337,8 +337,7 @@ namespace Telerik.Cms.Data {
             foreach (CmsTemplateContent item in query) {
                 if (((!(string.IsNullOrEmpty(this.Name)) 
                             && (this.Name.ToLower() == item.Name.ToLower()))
-                            && (item != this.CurrentLanguageVersion)
-)) {
+                            && (item != this.CurrentLanguageVersion))) {
                     throw new ArgumentException(string.Format(Messages.TemplateWithSameName, this.Name));
                 }
                 else {
